@@ -81,9 +81,9 @@ namespace EvvoFen
 
         public string UserPassword = "";
         /// <summary>
-        /// If this is left at Unsupported, uninstall takes the non-XP path and passes false for NT.
+        /// If this is left at WinNone, uninstall takes the non-XP path and passes false for Win7.
         /// </summary>
-        public OSVersion CurrentOSVersion = OSVersion.Unsupported;
+        public OSVersion CurrentOSVersion = OSVersion.WinNone;
 
         public EZGinaSettings()
         {
@@ -402,8 +402,9 @@ namespace EvvoFen
             if (nameIndex >= 0)
             {
                 ezGenaDomainName = strUserName.Substring(0, nameIndex);
-                ezGenaUserName = strUserName.Substring(nameIndex + 1);
             }
+            // A name with no domain part (as under Mono) is the user name itself.
+            ezGenaUserName = strUserName.Substring(nameIndex + 1);
           
             strUserName = this.Text + "for: " + strUserName;
             this.Text = strUserName;
@@ -597,7 +598,7 @@ namespace EvvoFen
 
                 YesNoDialog.AppLabelText = "EZGina";
                 YesNoDialog.Message = strLabelMessage;
-                YesNoDialog.MessageMode = MyMessageMode.Question;
+                YesNoDialog.MessageMode = MyMessageMode.mode_yesno;
 
                 DialogResult Result = YesNoDialog.ShowDialog();
 				// Only an explicit No stops the removal. Any other dialog result goes on to
@@ -606,9 +607,9 @@ namespace EvvoFen
 					return;
 
                 // The registry removal runs first. The NT flag comes from CurrentOSVersion.
-                EZGinaRegistryHelper.UnInstallEZGina(CurrentOSVersion == OSVersion.NT);
+                EZGinaRegistryHelper.UnInstallEZGina(CurrentOSVersion == OSVersion.Win7);
 
-                if (CurrentOSVersion == OSVersion.XP)
+                if (CurrentOSVersion == OSVersion.WinXP)
                     EZCryptoAPI.UpdateEZGinaLogonWallPaper(false);
 
                 string DesktopFolderPath = Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
@@ -629,7 +630,7 @@ namespace EvvoFen
 
                     System.IO.File.Copy(EZGinaFilePath, DesktopFolderPath + "UninstallEZGina.exe");
 
-                    if (CurrentOSVersion == OSVersion.XP)
+                    if (CurrentOSVersion == OSVersion.WinXP)
                     {
                         string RegRunPath = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run";
                         RegistryKey RegKey = Registry.CurrentUser.OpenSubKey(RegRunPath, true);
@@ -641,7 +642,7 @@ namespace EvvoFen
                         if (strLabelMessage == null || strLabelMessage == string.Empty)
                             strLabelMessage = "EZGena was removed successfully. You must re-start your system. Will you like to restart now?";
 
-                        if (EZMessageBox.ShowMessage(strLabelMessage, "EZGena", MyMessageMode.Question) == DialogResult.Yes)
+                        if (EZMessageBox.ShowMessage(strLabelMessage, "EZGena", MyMessageMode.mode_yesno) == DialogResult.Yes)
                         {
                             // This restarts at once (-t 0) and forces running applications to
                             // close (-f).
@@ -799,7 +800,7 @@ namespace EvvoFen
                     // Only settings the user actually changed are written. Apply stays disabled
                     // until another change.
                     if (bCtrlAltDelOptionChanged)
-                        EZCryptoAPI.SetEZGinaCtrlAltDelOption(ezGenaSASCtrlAltDelCheck, CurrentOSVersion == OSVersion.NT);
+                        EZCryptoAPI.SetEZGinaCtrlAltDelOption(ezGenaSASCtrlAltDelCheck, CurrentOSVersion == OSVersion.Win7);
 
                     if (bLanguageOptionChanged)
                         EZCryptoAPI.SetEZGinaLanguage(MultiLanguageData.CurrentLanguage);

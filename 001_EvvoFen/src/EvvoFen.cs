@@ -71,7 +71,7 @@ namespace EvvoFen
 		public string ezGenaInitPassword = "";
 		public string ezGenaTrialFingerPrint = "";
 		public bool ezGenaIsTrialKey = false;
-		public OSVersion	CurrentOSVersion = OSVersion.Unknown;
+		public OSVersion	CurrentOSVersion = OSVersion.WinNone;
 		#endregion
 
 		#region EZClassOverrides
@@ -288,9 +288,9 @@ namespace EvvoFen
 			//Get our local application path
 			//-----------------------------------------------------------------
 			ezApplicationPath = Application.ExecutablePath;
-			// Keeps only the folder of the running executable. If no backslash is found, the full
-			// path is left as it is.
-			int nLastSlash = ezApplicationPath.LastIndexOf(@"\");
+			// Keeps only the folder of the running executable, whose path may be written with
+			// backslashes or, under Mono, slashes. If neither is found, the full path is left as it is.
+			int nLastSlash = ezApplicationPath.LastIndexOfAny(new char[] { '\\', '/' });
 			if (nLastSlash >= 0)
 				ezApplicationPath = ezApplicationPath.Substring(0, nLastSlash);
 
@@ -312,7 +312,7 @@ namespace EvvoFen
 			{
 				//Wait until the Vista log screen clears...
 				Thread.Sleep(250);
-				CurrentOSVersion = OSVersion.WinVista;
+				CurrentOSVersion = OSVersion.Win7;
 				AppDomain ad = Thread.GetDomain();
 				// The policy must be set before Thread.CurrentPrincipal is read. Under the default
 				// policy the principal is not a WindowsPrincipal, and the cast would throw.
@@ -372,7 +372,7 @@ namespace EvvoFen
 			ezGenaTrialFingerPrint = EZCryptoAPI.HashToHexString(hmacForTrial);
 			// A null result means the registry could not be read. The argument selects the
 			// Vista-family layout.
-			string strInstalledGina = Utilities.EZGinaRegistryHelper.GetCurrentGina(CurrentOSVersion == OSVersion.WinVista);
+			string strInstalledGina = Utilities.EZGinaRegistryHelper.GetCurrentGina(CurrentOSVersion == OSVersion.Win7);
 			if (strInstalledGina == null)
 			{
 				ExitApp = true;
@@ -381,10 +381,11 @@ namespace EvvoFen
 					strMessage = @"Error reading the system registry";
 				EZMessageBox.ShowMessage(strMessage);
 				Close();
+				return;
 			}
 
 			strWinSystemDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.System);
-			if (CurrentOSVersion == OSVersion.WinVista)
+			if (CurrentOSVersion == OSVersion.Win7)
 			{
 				if (File.Exists(strWinSystemDir + @"\EZGina7.dll"))
 					strFileVersionInfo = FileVersionInfo.GetVersionInfo(strWinSystemDir + @"\EZGina7.dll");
@@ -511,6 +512,7 @@ namespace EvvoFen
 				ExitApp = true;
 				ShowMessageDlg(siStartInstall.ErrorMsg);
 				Close();
+				return;
 			}
 
 			//------------------------------------------------------------------------ 
@@ -558,6 +560,7 @@ namespace EvvoFen
 					ExitApp = true;
 					ShowMessageDlg(strMessage);
 					Close();
+					return;
 				}
 			}
 
@@ -573,6 +576,7 @@ namespace EvvoFen
 				ExitApp = true;
 				ShowMessageDlg(ezLogonMethod.ErrorMsg);
 				Close();
+				return;
 			}
 
 			//------------------------------------------------------------------------ 
@@ -682,7 +686,7 @@ namespace EvvoFen
 				// the copy fails.
 				UpdateTrialFingerPrint();
 
-				if (CurrentOSVersion == OSVersion.WinVista)
+				if (CurrentOSVersion == OSVersion.Win7)
 				{ 
 					if (File.Exists(strWinSystemDir + @"\EZGina7.dll"))
 					{
@@ -738,7 +742,7 @@ namespace EvvoFen
 			try
 			{
 				// Points the logon registry entry at the library just copied.
-				Utilities.EZGinaRegistryHelper.SetCurrentGina(CurrentOSVersion == OSVersion.WinVista);
+				Utilities.EZGinaRegistryHelper.SetCurrentGina(CurrentOSVersion == OSVersion.Win7);
 
 				string strTrialDate = "";
 				if (ezGenaIsTrialKey == true)
@@ -751,7 +755,7 @@ namespace EvvoFen
 					EZCryptoAPI.SetGinaTrialDate(strTrialDate);
 					EZCryptoAPI.UpdateEZGinaRunningDate(ActivationHMAC, strTrialDate, strTrialDate);
 				}
-				EZCryptoAPI.SetEZGinaCtrlAltDelOption(ezGenaSASCtrlAltDelCheck, CurrentOSVersion == OSVersion.WinVista);
+				EZCryptoAPI.SetEZGinaCtrlAltDelOption(ezGenaSASCtrlAltDelCheck, CurrentOSVersion == OSVersion.Win7);
 				EZCryptoAPI.SetEZGinaLanguage(MultiLanguageData.CurrentLanguage);
 				EZCryptoAPI.UpdateEZGinaActivationKey(ActivationKey, ActivationHMAC);
 				EZCryptoAPI.SetEZGenaInstaller(WindowsIdentity.GetCurrent().Name);
@@ -857,7 +861,7 @@ namespace EvvoFen
 			strMessage = MultiLanguageData["EZ_Message_15"];
 			if (strMessage == null || strMessage == String.Empty)
 				strMessage = "Setup finished installing EZGina! EZGena will be functional de next time you boot your computer. Will you like to restart now?";
-			if (EZMessageBox.ShowMessage(strMessage, "EZGena", Utilities.MyMessageMode.YesNo) == DialogResult.Yes)
+			if (EZMessageBox.ShowMessage(strMessage, "EZGena", Utilities.MyMessageMode.mode_yesno) == DialogResult.Yes)
 			{
 				Process runShutdown = new Process();
 				runShutdown.StartInfo.FileName = @"shutdown";
@@ -897,7 +901,7 @@ namespace EvvoFen
 		protected DialogResult ShowMessageDlg(string msg)
 		{
 			// Shows a single-button message with the default title.
-			return ShowMessageDlg(msg, "ZenroLiaLogon", MyMessageMode.Ok);
+			return ShowMessageDlg(msg, "ZenroLiaLogon", MyMessageMode.mode_ok);
 		}
 
 		protected DialogResult ShowMessageDlg(string msg, string title, Utilities.MyMessageMode mode)
@@ -945,7 +949,7 @@ namespace EvvoFen
 			if (strMessage == null || strMessage == String.Empty)
 				strMessage = "Setup has not completed. Abort installation?";
 			// Answering No cancels the close and resumes the progress animation.
-			if (ShowMessageDlg(strMessage, "ZenroLiaLogon", MyMessageMode.YesNo) == DialogResult.No)
+			if (ShowMessageDlg(strMessage, "ZenroLiaLogon", MyMessageMode.mode_yesno) == DialogResult.No)
 			{
 				MyTimer.Start();
 				e.Cancel = true;

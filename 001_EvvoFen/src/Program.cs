@@ -14,7 +14,10 @@ namespace EvvoFen
             Application.EnableVisualStyles();
             // This must run before any window is created, so it stays ahead of Application.Run.
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new EvvoFen());
+            EvvoFen setupForm = new EvvoFen();
+            // A form closed inside its Load handler leaves Run waiting under Mono, so closing it ends the run.
+            setupForm.FormClosed += delegate { Application.Exit(); };
+            Application.Run(setupForm);
         }
     }
 }

@@ -124,7 +124,9 @@ namespace EZSetup {
             string sLaunch = this.MultiLanguage["SpawnFile"];
             if (sLaunch != null && sLaunch != String.Empty) {
                 System.Diagnostics.Process proc = new System.Diagnostics.Process();
-                proc.StartInfo.FileName = InstallPath + @"\" + sLaunch;
+                // The full path, since under Mono InstallPath is written with backslashes from the
+                // root, which a started program cannot find its own folder from.
+                proc.StartInfo.FileName = Path.GetFullPath(InstallPath + @"\" + sLaunch);
                 if (IsWin7) {
                     proc.EnableRaisingEvents = false;
                 }

@@ -13,7 +13,10 @@ namespace EZSetup
 		{
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
-			Application.Run(new EZSetup());
+			EZSetup setupForm = new EZSetup();
+			// A form closed inside its Load handler leaves Run waiting under Mono, so closing it ends the run.
+			setupForm.FormClosed += delegate { Application.Exit(); };
+			Application.Run(setupForm);
 		}
 	}
 }

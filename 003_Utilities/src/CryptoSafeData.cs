@@ -255,7 +255,7 @@ namespace Utilities
             FileStream fs = null;
             try
             {
-                byte[] ba = ms.GetBuffer();
+                byte[] ba = ms.ToArray();
 
                 RijndaelCrypto rc = new RijndaelCrypto();
                 ba = rc.Encrypt(ba, EZCryptoAPI.StringToByte(btoformat));

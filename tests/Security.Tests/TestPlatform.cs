@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Utilities;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// The machine the programs expect: Mono's registry store in a folder of its own with Windows'
+    /// keys laid out, and the browser stand-in on PATH.
+    /// </summary>
+    internal static class TestPlatform
+    {
+        public static readonly string Root;
+        public static readonly string Work;
+
+        static TestPlatform()
+        {
+            Root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(Root, "Security.slnx")))
+                Root = Path.GetDirectoryName(Root);
+            Work = Path.Combine(Path.GetTempPath(), "security-tests-" + Process.GetCurrentProcess().Id);
+            Directory.CreateDirectory(Work);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Work, "registry"));
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(Root, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Run("sh", Path.Combine(Root, "stubs", "windows-registry.sh"));
+        }
+
+        public static string Run(string program, string arguments)
+        {
+            ProcessStartInfo start = new ProcessStartInfo(program, arguments);
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            using (Process process = Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(60000), program + " did not end");
+                return output;
+            }
+        }
+
+        public static string NewFolder(string name)
+        {
+            string folder = Path.Combine(Work, name + "-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+    }
+
+    /// <summary>
+    /// Runs a piece of Windows Forms code on an STA thread and answers the dialogs it opens, one
+    /// step a dialog, in order, from a timer of that thread's message loop.
+    /// </summary>
+    internal class Dialogs
+    {
+        private readonly Queue<Func<Form, bool>> Steps = new Queue<Func<Form, bool>>();
+        public readonly List<string> Messages = new List<string>();
+
+        public Dialogs Then<T>(Action<T> act) where T : Form
+        {
+            Steps.Enqueue(form =>
+            {
+                T dialog = form as T;
+                if (dialog == null || !dialog.Visible)
+                    return false;
+                act(dialog);
+                return true;
+            });
+            return this;
+        }
+
+        /// <summary>
+        /// Answers the next message box with the button that gives this result.
+        /// </summary>
+        public Dialogs Answer(DialogResult result)
+        {
+            return Then<EZMessageBox>(box =>
+            {
+                Messages.Add(box.Message);
+                Click(box, result + "Button");
+            });
+        }
+
+        public void Run(Action body)
+        {
+            Exception error = null;
+            Thread thread = new Thread(() =>
+            {
+                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+                timer.Interval = 100;
+                timer.Tick += delegate
+                {
+                    Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
+                    try
+                    {
+                        if (top != null && Steps.Count > 0 && Steps.Peek()(top))
+                            Steps.Dequeue();
+                    }
+                    catch (Exception ex)
+                    {
+                        error = ex;
+                        top.Close();
+                    }
+                };
+                timer.Start();
+                try
+                {
+                    body();
+                }
+                catch (Exception ex)
+                {
+                    error = error ?? ex;
+                }
+                timer.Stop();
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(120000), "the forms did not close");
+            if (error != null)
+                throw new Exception("UI step failed", error);
+            Assert.True(Steps.Count == 0, Steps.Count + " dialog step(s) never came");
+        }
+
+        public static Control Find(Control parent, string name)
+        {
+            Control[] found = parent.Controls.Find(name, true);
+            Assert.True(found.Length > 0, "no control " + name + " on " + parent.Name);
+            return found[0];
+        }
+
+        public static void Click(Control parent, string name)
+        {
+            ((Button)Find(parent, name)).PerformClick();
+        }
+
+        public static void Type(Control parent, string name, string text)
+        {
+            Find(parent, name).Text = text;
+        }
+    }
+
+    internal static class Private
+    {
+        public static object Call(object target, string method, params object[] arguments)
+        {
+            MethodInfo info = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            return info.Invoke(target, arguments);
+        }
+
+        public static T Get<T>(object target, string field)
+        {
+            return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+        }
+    }
+}
