@@ -26,6 +26,7 @@ namespace Utilities
 
         public EZMessageBox()
         {
+            this.Name = "EZMessageBox";
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;

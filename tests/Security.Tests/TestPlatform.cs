@@ -62,7 +62,7 @@ namespace Security.Tests
     /// </summary>
     internal class Dialogs
     {
-        private readonly Queue<Func<Form, bool>> Steps = new Queue<Func<Form, bool>>();
+        private readonly Queue<Func<Form, Action>> Steps = new Queue<Func<Form, Action>>();
         public readonly List<string> Messages = new List<string>();
 
         public Dialogs Then<T>(Action<T> act) where T : Form
@@ -70,10 +70,9 @@ namespace Security.Tests
             Steps.Enqueue(form =>
             {
                 T dialog = form as T;
-                if (dialog == null || !dialog.Visible)
-                    return false;
-                act(dialog);
-                return true;
+                if (dialog == null || dialog.DialogResult != DialogResult.None)
+                    return null;
+                return () => act(dialog);
             });
             return this;
         }
@@ -97,18 +96,35 @@ namespace Security.Tests
             {
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
                 timer.Interval = 100;
+                bool pending = false;
                 timer.Tick += delegate
                 {
-                    Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
-                    try
+                    // The newest open form that the next step is for. Mono does not run a timer's
+                    // Tick inside itself, so the step acts from the message queue, where a dialog
+                    // it opens still meets the step after it.
+                    if (pending || Steps.Count == 0)
+                        return;
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible).Reverse())
                     {
-                        if (top != null && Steps.Count > 0 && Steps.Peek()(top))
-                            Steps.Dequeue();
-                    }
-                    catch (Exception ex)
-                    {
-                        error = ex;
-                        top.Close();
+                        Action act = Steps.Peek()(form);
+                        if (act == null)
+                            continue;
+                        Steps.Dequeue();
+                        pending = true;
+                        form.BeginInvoke(new Action(() =>
+                        {
+                            pending = false;
+                            try
+                            {
+                                act();
+                            }
+                            catch (Exception ex)
+                            {
+                                error = error ?? ex;
+                                form.Close();
+                            }
+                        }));
+                        return;
                     }
                 };
                 timer.Start();
@@ -122,9 +138,11 @@ namespace Security.Tests
                 }
                 timer.Stop();
             });
+            thread.IsBackground = true;
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            Assert.True(thread.Join(120000), "the forms did not close");
+            Assert.True(thread.Join(60000), "the forms did not close: " + String.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.Name + (f.Visible ? "" : "(hidden)")))
+                + "; " + Steps.Count + " step(s) left; messages: " + String.Join(" | ", Messages) + (error == null ? "" : "; " + error));
             if (error != null)
                 throw new Exception("UI step failed", error);
             Assert.True(Steps.Count == 0, Steps.Count + " dialog step(s) never came");
