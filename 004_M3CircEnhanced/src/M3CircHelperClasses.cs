@@ -98,7 +98,7 @@ namespace M3CircEnhanced
             {
                 this.IsCurrent = true;
                 ArrayList records = this.GetRecords(streamdata);
-                if (records.Count >= 3)
+                if (records.Count >= 4)
                 {
                     this.PatronOrItem = new USMarcRecord((byte[])records[0]);
                     this.BarcodeRecord = new USMarcRecord((byte[])records[1]);

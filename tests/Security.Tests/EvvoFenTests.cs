@@ -24,8 +24,7 @@ namespace Security.Tests
         private static readonly string TrialMarker = "/" + EZCryptoAPI.HashToHexString(EZCryptoAPI.SHA1HMAC("trial", "EZGina.dll"));
 
         // The setup program's own folder, where the logon-module stand-ins lie beside it.
-        private static readonly string ProgramFolder = Path.Combine(TestPlatform.Root, "001_EvvoFen", "bin",
-            Path.GetFileName(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/'))), "net48");
+        private static readonly string ProgramFolder = TestPlatform.BuildFolder("001_EvvoFen");
 
         public EvvoFenTests()
         {

@@ -35,6 +35,13 @@ namespace Security.Tests
             Run("sh", Path.Combine(Root, "stubs", "windows-registry.sh"));
         }
 
+        // A part's own build output, in the configuration of these tests.
+        public static string BuildFolder(string part)
+        {
+            string configuration = Path.GetFileName(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')));
+            return Path.Combine(Root, part, "bin", configuration, "net48");
+        }
+
         public static string Run(string program, string arguments)
         {
             ProcessStartInfo start = new ProcessStartInfo(program, arguments);
