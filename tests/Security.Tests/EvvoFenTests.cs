@@ -373,8 +373,14 @@ namespace Security.Tests
                     Assert.Empty(Application.OpenForms.OfType<ezKeyboard>());
                     Dialogs.Click(settings, "ExitButton");
                 });
-            dialogs.Run(() => new EZGinaSettings { InstallMode = true }.ShowDialog());
+            EZGinaSettings cancelled = null;
+            dialogs.Run(() =>
+            {
+                cancelled = new EZGinaSettings { InstallMode = true };
+                Assert.Equal(DialogResult.Cancel, cancelled.ShowDialog());
+            });
             Assert.Equal("z", typed);
+            Assert.Equal("Setup cancelled by user", cancelled.ErrorMsg);
         }
 
         [Fact]
