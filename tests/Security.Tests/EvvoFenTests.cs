@@ -319,7 +319,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void KeyDialogSwitchesLanguageOpensHelpAndReportsItsCloseBox()
+        public void KeyDialogSwitchesLanguageOpensHelpAndReportsItsCancelAndCloseBox()
         {
             string pages = Path.Combine(TestPlatform.NewFolder("browser"), "pages");
             Environment.SetEnvironmentVariable("IEXPLORE_LOG", pages);
@@ -332,10 +332,17 @@ namespace Security.Tests
                 Dialogs.Click(form, "HelpButton");
                 form.Close();
             });
-            dialogs.Run(() => Assert.Equal(DialogResult.Cancel, keys.ShowDialog()));
+            StartInstall cancelled = new StartInstall();
+            dialogs.Then<StartInstall>(form => Dialogs.Click(form, "CancelButton"));
+            dialogs.Run(() =>
+            {
+                Assert.Equal(DialogResult.Cancel, keys.ShowDialog());
+                Assert.Equal(DialogResult.Cancel, cancelled.ShowDialog());
+            });
 
             Assert.Equal("1", keys.MultiLanguageData.CurrentLanguage);
             Assert.Equal("Setup cancelled by user", keys.ErrorMsg);
+            Assert.Equal("Setup cancelled by user", cancelled.ErrorMsg);
             for (int i = 0; i < 50 && !File.Exists(pages); i++)
                 System.Threading.Thread.Sleep(100);
             Assert.Contains("EZGinaHelp-ES.html", File.ReadAllText(pages));
