@@ -12,15 +12,10 @@ namespace Security.Tests
         private static readonly string Installer = Path.Combine(TestPlatform.BuildFolder("002_EZSetup"), "EZSetup.exe");
         private const string InstallFolder = "/ZenroLia.NET/EZGina";
 
-        // Starts the installer as a user does, from the root folder.
-        private static Process Start(string argument)
+        // Starts the installer as a user does, from the root folder, and waits for its end.
+        private static void Start(string argument)
         {
-            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Installer + "\" " + argument);
-            start.UseShellExecute = false;
-            start.WorkingDirectory = "/";
-            Process installer = Process.Start(start);
-            Assert.True(installer.WaitForExit(60000), "the installer did not end");
-            return installer;
+            TestPlatform.Run("mono", "\"" + Installer + "\" " + argument, "/");
         }
 
         [Fact]

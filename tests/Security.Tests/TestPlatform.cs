@@ -32,7 +32,7 @@ namespace Security.Tests
             Directory.CreateDirectory(Work);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Work, "registry"));
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Root, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
-            Run("sh", Path.Combine(Root, "stubs", "windows-registry.sh"));
+            Run("sh", Path.Combine(Root, "stubs", "windows-registry.sh"), Root);
         }
 
         // A part's own build output, in the configuration of these tests.
@@ -42,16 +42,15 @@ namespace Security.Tests
             return Path.Combine(Root, part, "bin", configuration, "net48");
         }
 
-        public static string Run(string program, string arguments)
+        // Runs a program to its end, from the given folder.
+        public static void Run(string program, string arguments, string folder)
         {
             ProcessStartInfo start = new ProcessStartInfo(program, arguments);
             start.UseShellExecute = false;
-            start.RedirectStandardOutput = true;
+            start.WorkingDirectory = folder;
             using (Process process = Process.Start(start))
             {
-                string output = process.StandardOutput.ReadToEnd();
                 Assert.True(process.WaitForExit(60000), program + " did not end");
-                return output;
             }
         }
 
