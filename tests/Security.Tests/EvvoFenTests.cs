@@ -32,9 +32,12 @@ namespace Security.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(Shortcut));
         }
 
-        // Leaves the machine as before the install: no product keys, logon module, trial marker or shortcut.
+        // Leaves the machine as before the install: no product keys, logon module, trial marker,
+        // shortcut or installed folder.
         public void Dispose()
         {
+            if (Directory.Exists("/ZenroLia.NET/EZGina"))
+                Directory.Delete("/ZenroLia.NET/EZGina", true);
             Registry.LocalMachine.DeleteSubKeyTree(EZCryptoAPI.EZGinaRegistrySubkey, false);
             Registry.LocalMachine.DeleteSubKeyTree(Provider, false);
             Registry.ClassesRoot.DeleteSubKeyTree("CLSID\\{A3EBFEC2-E1E1-4af6-A7B1-0A319E12A03C}", false);
@@ -293,8 +296,13 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void UninstallAsksThenRemovesTheEntriesAndTheShortcut()
+        public void UninstallAsksThenRemovesTheEntriesTheShortcutTheLogonModuleAndTheProgram()
         {
+            // The installed folder, as the installer unpacks it, with the uninstaller beside the program.
+            const string installed = "/ZenroLia.NET/EZGina";
+            Directory.CreateDirectory(installed);
+            foreach (string file in Directory.GetFiles(ProgramFolder))
+                File.Copy(file, Path.Combine(installed, Path.GetFileName(file)), true);
             Dialogs dialogs = InstallSteps(new Dialogs())
                 .Then<EZGinaSettings>(settings =>
                 {
@@ -305,10 +313,14 @@ namespace Security.Tests
                 .Then<EZGinaSettings>(settings =>
                 {
                     Assert.NotNull(Registry.LocalMachine.OpenSubKey(UninstallEntry));
+                    Assert.True(File.Exists("/EZGina7.dll") && File.Exists(installed + "/EvvoFen.exe"));
                     Dialogs.Click(settings, "ApplyButton");
                 })
                 .Answer(DialogResult.Yes);
-            dialogs.Run(() => { Install(false); new EZGinaSettings { CurrentOSVersion = OSVersion.Win7 }.ShowDialog(); });
+            dialogs.Run(() => { Install(true); new EZGinaSettings { CurrentOSVersion = OSVersion.Win7 }.ShowDialog(); });
+            // The uninstaller runs on after the dialog has closed.
+            for (int i = 0; i < 100 && Directory.Exists(installed); i++)
+                System.Threading.Thread.Sleep(100);
 
             Assert.Equal("Do you really want to remove EZGina from your system?", dialogs.Messages.Last());
             Assert.Null(Registry.LocalMachine.OpenSubKey(EZCryptoAPI.EZGinaRegistrySubkey));
@@ -316,6 +328,9 @@ namespace Security.Tests
             Assert.Null(Registry.ClassesRoot.OpenSubKey("CLSID\\{A3EBFEC2-E1E1-4af6-A7B1-0A319E12A03C}"));
             Assert.Null(Registry.LocalMachine.OpenSubKey(UninstallEntry));
             Assert.False(File.Exists(Shortcut));
+            Assert.False(Directory.Exists(installed));
+            Assert.False(File.Exists("/EZGina7.dll"));
+            Assert.True(File.Exists(TrialMarker));
         }
 
         [Fact]
