@@ -23,6 +23,8 @@ namespace Security.Tests
         private static readonly string Shortcut = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "EZGina.LNK");
         private static readonly string TrialMarker = "/" + EZCryptoAPI.HashToHexString(EZCryptoAPI.SHA1HMAC("trial", "EZGina.dll"));
 
+        // The folder the installer unpacks the setup program into.
+        private const string InstallFolder = "/ZenroLia.NET/EZGina";
         // The setup program's own folder, where the logon-module stand-ins lie beside it.
         private static readonly string ProgramFolder = TestPlatform.BuildFolder("001_EvvoFen");
 
@@ -36,8 +38,8 @@ namespace Security.Tests
         // shortcut or installed folder.
         public void Dispose()
         {
-            if (Directory.Exists("/ZenroLia.NET/EZGina"))
-                Directory.Delete("/ZenroLia.NET/EZGina", true);
+            if (Directory.Exists(InstallFolder))
+                Directory.Delete(InstallFolder, true);
             Registry.LocalMachine.DeleteSubKeyTree(EZCryptoAPI.EZGinaRegistrySubkey, false);
             Registry.LocalMachine.DeleteSubKeyTree(Provider, false);
             Registry.ClassesRoot.DeleteSubKeyTree("CLSID\\{A3EBFEC2-E1E1-4af6-A7B1-0A319E12A03C}", false);
@@ -299,10 +301,9 @@ namespace Security.Tests
         public void UninstallAsksThenRemovesTheEntriesTheShortcutTheLogonModuleAndTheProgram()
         {
             // The installed folder, as the installer unpacks it, with the uninstaller beside the program.
-            const string installed = "/ZenroLia.NET/EZGina";
-            Directory.CreateDirectory(installed);
+            Directory.CreateDirectory(InstallFolder);
             foreach (string file in Directory.GetFiles(ProgramFolder))
-                File.Copy(file, Path.Combine(installed, Path.GetFileName(file)), true);
+                File.Copy(file, Path.Combine(InstallFolder, Path.GetFileName(file)), true);
             Dialogs dialogs = InstallSteps(new Dialogs())
                 .Then<EZGinaSettings>(settings =>
                 {
@@ -313,13 +314,13 @@ namespace Security.Tests
                 .Then<EZGinaSettings>(settings =>
                 {
                     Assert.NotNull(Registry.LocalMachine.OpenSubKey(UninstallEntry));
-                    Assert.True(File.Exists("/EZGina7.dll") && File.Exists(installed + "/EvvoFen.exe"));
+                    Assert.True(File.Exists("/EZGina7.dll") && File.Exists(InstallFolder + "/EvvoFen.exe"));
                     Dialogs.Click(settings, "ApplyButton");
                 })
                 .Answer(DialogResult.Yes);
             dialogs.Run(() => { Install(true); new EZGinaSettings { CurrentOSVersion = OSVersion.Win7 }.ShowDialog(); });
             // The uninstaller runs on after the dialog has closed.
-            for (int i = 0; i < 100 && Directory.Exists(installed); i++)
+            for (int i = 0; i < 100 && Directory.Exists(InstallFolder); i++)
                 System.Threading.Thread.Sleep(100);
 
             Assert.Equal("Do you really want to remove EZGina from your system?", dialogs.Messages.Last());
@@ -328,7 +329,7 @@ namespace Security.Tests
             Assert.Null(Registry.ClassesRoot.OpenSubKey("CLSID\\{A3EBFEC2-E1E1-4af6-A7B1-0A319E12A03C}"));
             Assert.Null(Registry.LocalMachine.OpenSubKey(UninstallEntry));
             Assert.False(File.Exists(Shortcut));
-            Assert.False(Directory.Exists(installed));
+            Assert.False(Directory.Exists(InstallFolder));
             Assert.False(File.Exists("/EZGina7.dll"));
             Assert.True(File.Exists(TrialMarker));
         }
