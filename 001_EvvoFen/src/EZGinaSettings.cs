@@ -601,9 +601,9 @@ namespace EvvoFen
                 YesNoDialog.MessageMode = MyMessageMode.mode_yesno;
 
                 DialogResult Result = YesNoDialog.ShowDialog();
-				// Only an explicit No stops the removal. Any other dialog result goes on to
-				// uninstall.
-				if (Result == DialogResult.No)
+				// Only an explicit Yes goes on to uninstall. No, or closing the dialog, stops the
+				// removal.
+				if (Result != DialogResult.Yes)
 					return;
 
                 // The registry removal runs first. The NT flag comes from CurrentOSVersion.
@@ -665,8 +665,10 @@ namespace EvvoFen
                         uninstallProcess.Start();
                     }
                 }
-                catch (Exception)
+                catch (Exception err)
                 {
+                    // The entries are gone already: the user is told that the uninstaller did not run.
+                    EZMessageBox.ShowMessage("ERROR starting UninstallEZGina.exe: " + err.Message, "EZGena");
                 }
 
                 this.Close();

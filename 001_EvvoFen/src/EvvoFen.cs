@@ -329,7 +329,14 @@ namespace EvvoFen
 					proc.StartInfo.UseShellExecute = true;
 					proc.StartInfo.Verb = @"runas";
 					proc.EnableRaisingEvents = false;
-					proc.Start();
+					try
+					{
+						proc.Start();
+					}
+					catch (Win32Exception)
+					{
+						// The user declined the elevation prompt: nothing is started.
+					}
 
 					// Set before Close so FormClosing skips the abort prompt.
 					ExitApp = true;
@@ -660,19 +667,19 @@ namespace EvvoFen
 				strException = ex.Message;
 			}
 			if (bIsAdmin == true)
-				AdminImage.Image = CheckedBitmap;
+				OnFormThread(delegate { AdminImage.Image = CheckedBitmap; });
 			else
 			{
-				AdminImage.Image = XBitmap;
+				OnFormThread(delegate { AdminImage.Image = XBitmap; });
 				// The timer is stopped while the message is shown. It is restarted afterwards so
 				// the next tick sees ExitApp and closes the form.
-				MyTimer.Stop();
+				OnFormThread(MyTimer.Stop);
 				strMessage = MultiLanguageData["EZ_Message_3"];
 				if (strMessage == null || strMessage == String.Empty)
 					strMessage = @"You do not have the necessary user privilege to install this program. Setup stopped.";
-				ShowMessageDlg(strMessage + @" exeception: " + strException);
+				OnFormThread(delegate { ShowMessageDlg(strMessage + @" exeception: " + strException); });
 				ExitApp = true;
-				MyTimer.Start();
+				OnFormThread(MyTimer.Start);
 				return;
 			}
 
@@ -699,6 +706,8 @@ namespace EvvoFen
 						}
 						catch(Exception)
 						{
+							// A backup left by an earlier run makes way for this one.
+							File.Delete(strWinSystemDir + @"\EZGina1234.dll");
 							File.Move(strWinSystemDir + @"\EZGina7.dll", strWinSystemDir + @"\EZGina1234.dll");
 						}
 					}
@@ -714,6 +723,7 @@ namespace EvvoFen
 						}
 						catch(Exception)
 						{
+							File.Delete(strWinSystemDir + @"\EZGina1234.dll");
 							File.Move(strWinSystemDir + @"\EZGina.dll", strWinSystemDir + @"\EZGina1234.dll");
 						}
 					}
@@ -727,16 +737,16 @@ namespace EvvoFen
 
 			if (bFileCopyError == true)
 			{
-				CopyingFileImage.Image = XBitmap;
+				OnFormThread(delegate { CopyingFileImage.Image = XBitmap; });
 				strMessage = MultiLanguageData["EZ_Message_11"];
 				if (strMessage == null || strMessage == String.Empty)
 					strMessage = "Failed to copy the EZGina.dll to the system foler.";
-				ShowMessageDlg(strMessage);
+				OnFormThread(delegate { ShowMessageDlg(strMessage); });
 
 				ExitApp = true;
 				return;
 			}
-			CopyingFileImage.Image = CheckedBitmap;
+			OnFormThread(delegate { CopyingFileImage.Image = CheckedBitmap; });
 
 			// Update the registry
 			try
@@ -778,11 +788,11 @@ namespace EvvoFen
 					
 				EZCryptoAPI.WriteGenaUserData(ezGenaUserName, ezGenaDomainName, ezGenaUserData);
 					
-				ApplySettingsImages.Image = CheckedBitmap;
+				OnFormThread(delegate { ApplySettingsImages.Image = CheckedBitmap; });
 			}
 			catch(Exception)
 			{
-				ApplySettingsImages.Image = XBitmap;
+				OnFormThread(delegate { ApplySettingsImages.Image = XBitmap; });
 			}
 
 			//create the shortcut on the desktop
@@ -804,16 +814,34 @@ namespace EvvoFen
 			}
 
 			// Stops the progress animation before the completed handler sets the bar to 100.
-			MyTimer.Stop();
-			UpdatingRegistryImage.Image = CheckedBitmap;
+			OnFormThread(MyTimer.Stop);
+			OnFormThread(delegate { UpdatingRegistryImage.Image = CheckedBitmap; });
 		}
 
 		/// <summary>
-		/// Runs after DoWork returns. It registers the COM assembly, then offers a reboot.
+		/// The worker runs on a pool thread: what it does to the form, its images, timer and
+		/// dialogs, it does on the form's own thread.
+		/// </summary>
+		private void OnFormThread(MethodInvoker action)
+		{
+			if (InvokeRequired)
+				Invoke(action);
+			else
+				action();
+		}
+
+		/// <summary>
+		/// Runs after DoWork returns. It registers the COM assembly, then offers a reboot, unless
+		/// the worker stopped setup (ExitApp), which only closes the form.
 		/// </summary>
 		private void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			string strMessage = "";
+			if (ExitApp)
+			{
+				Close();
+				return;
+			}
 
 			try
 			{

@@ -257,7 +257,8 @@ namespace EvvoFen
 
             Process sampleProcess = new Process();
             sampleProcess.StartInfo.FileName = "iexplore.exe";
-            sampleProcess.StartInfo.Arguments = host;
+            // The page is quoted, so a folder with spaces reaches the browser as one argument.
+            sampleProcess.StartInfo.Arguments = "\"" + host + "\"";
             sampleProcess.EnableRaisingEvents = false;
             sampleProcess.Start();
         }

@@ -37,10 +37,20 @@ namespace EZSetup {
                     // true.
                     proc.StartInfo.UseShellExecute = true;
                     proc.StartInfo.Verb = "runas";
+                    // The elevated copy gets this copy's arguments, each quoted (a trailing
+                    // backslash doubled, so it does not escape the quote), so that pack mode still
+                    // finds its folder.
+                    string[] startArgs = Environment.GetCommandLineArgs();
+                    for (int i = 1; i < startArgs.Length; i++)
+                        proc.StartInfo.Arguments += "\"" + startArgs[i] + (startArgs[i].EndsWith("\\") ? "\\" : "") + "\" ";
                     proc.EnableRaisingEvents = false;
-                    proc.Start();
+                    try {
+                        proc.Start();
+                    } catch (Win32Exception) {
+                        // The user declined the elevation prompt: nothing is started.
+                    }
                     // This copy closes and returns at once, so only the elevated copy goes on to
-                    // install.
+                    // install or pack.
                     this.Close();
                     return;
                 }
@@ -122,6 +132,11 @@ namespace EZSetup {
             // A missing or empty SpawnFile just closes the form; otherwise the name is taken
             // relative to InstallPath.
             string sLaunch = this.MultiLanguage["SpawnFile"];
+            // Files that could not be extracted are not started.
+            if (e.Error != null) {
+                MessageBox.Show("ERROR extracting files: " + e.Error.Message);
+                sLaunch = null;
+            }
             if (sLaunch != null && sLaunch != String.Empty) {
                 System.Diagnostics.Process proc = new System.Diagnostics.Process();
                 // The full path, since under Mono InstallPath is written with backslashes from the

@@ -480,7 +480,8 @@ namespace EZSetup
 
                 // The GZip stream must be disposed before the result is read. Otherwise the final
                 // compressed block is never written.
-                using (GZipStream gz = new GZipStream(srcmemory, CompressionMode.Decompress))
+                // The caller's stream stays open, and the result is read from its start.
+                using (GZipStream gz = new GZipStream(srcmemory, CompressionMode.Decompress, true))
                 {byte[] buffer = new byte[4096];
                     int rlen;
                     while ((rlen = gz.Read(buffer, 0, buffer.Length)) != 0)
@@ -488,6 +489,7 @@ namespace EZSetup
                         memory.Write(buffer, 0, rlen);
                     }
                 }
+                memory.Seek(0, SeekOrigin.Begin);
             }
             catch (Exception ex)
             {
@@ -510,7 +512,7 @@ namespace EZSetup
 
                 using (FileStream fs = File.Create(dstPath))
                 {
-                    using (GZipStream gz = new GZipStream(memory, CompressionMode.Decompress))
+                    using (GZipStream gz = new GZipStream(memory, CompressionMode.Decompress, true))
                     {
                         byte[] buffer = new byte[4096];
                         int rlen;
@@ -540,7 +542,9 @@ namespace EZSetup
             {
                 fs = new FileStream(srcPath, FileMode.Open, FileAccess.Read);
 
-                using (GZipStream gz = new GZipStream(memory, CompressionMode.Compress))
+                // The memory stream stays open when the GZip stream is disposed, so the caller can
+                // read the result from its start.
+                using (GZipStream gz = new GZipStream(memory, CompressionMode.Compress, true))
                 {
                     byte[] buffer = new byte[4096];
                     int rlen;
@@ -549,6 +553,7 @@ namespace EZSetup
                         gz.Write(buffer, 0, rlen);
                     }
                 }
+                memory.Seek(0, SeekOrigin.Begin);
             }
             catch (Exception ex)
             {

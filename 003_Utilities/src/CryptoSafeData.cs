@@ -260,7 +260,8 @@ namespace Utilities
                 RijndaelCrypto rc = new RijndaelCrypto();
                 ba = rc.Encrypt(ba, EZCryptoAPI.StringToByte(btoformat));
 
-                fs = new FileStream(dstPath, FileMode.OpenOrCreate, FileAccess.Write);
+                // Create truncates an existing file, so no tail of a longer one is left.
+                fs = new FileStream(dstPath, FileMode.Create, FileAccess.Write);
                 fs.Write(ba, 0, ba.Length);
             }
             catch (Exception ex)
@@ -297,10 +298,13 @@ namespace Utilities
             try
             {
                 MemoryStream plainTextMS = RijndaelCrypto.DecryptFileToMemoryStream(srcPath, btoformat);
-                EZCryptoAPI.GZipDecompressMemoryToFile(plainTextMS, dstPath);
+                if (!EZCryptoAPI.GZipDecompressMemoryToFile(plainTextMS, dstPath))
+                    throw new Exception("The file could not be decrypted to " + dstPath);
             }
             catch (Exception ex)
             {
+                // The caller learns that there is no usable file.
+                throw;
             }
         }
 
@@ -311,10 +315,13 @@ namespace Utilities
             {
                 MemoryStream compressedMs = EZCryptoAPI.GZipCompressFileToMemory(srcPath);
                 RijndaelCrypto rc = new RijndaelCrypto();
-                rc.EncryptMemoryStreamToFile(compressedMs, dstPath, btoformat);
+                if (!rc.EncryptMemoryStreamToFile(compressedMs, dstPath, btoformat))
+                    throw new Exception("The file could not be stored as " + dstPath);
             }
             catch (Exception ex)
             {
+                // Nothing was stored: the caller learns it, and the directory stays unchanged.
+                throw;
             }
             CryptoStorageDataSetChanged = true;
         }
@@ -341,6 +348,10 @@ namespace Utilities
             }
             catch (Exception ex)
             {
+                // A directory file that cannot be read is not replaced by an empty directory, which
+                // a later save would write over it; only a missing one starts empty.
+                if (File.Exists(filenamepath))
+                    throw;
                 mCryptoStorageDataSet = GetCryptoStorageDataset();
             }
             CryptoStorageDataSetChanged = false;
@@ -375,6 +386,8 @@ namespace Utilities
             }
             catch (Exception ex)
             {
+                // Not saved: the caller learns it, and the changes stay marked.
+                throw;
             }
 
             CryptoStorageDataSetChanged = false;
@@ -722,6 +735,8 @@ namespace Utilities
 			}
 			catch (Exception ex)
 			{
+				// Not saved: the caller learns it, and DataSetChanged stays set.
+				throw;
 			}
 		}
 

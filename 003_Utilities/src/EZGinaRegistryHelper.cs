@@ -198,6 +198,9 @@ namespace Utilities
                     regKey.Close();
                     regKey = null;
                 }
+                // An empty or missing settings key leaves the Software key open here.
+                if (regKey != null)
+                    regKey.Close();
 
                 if (isWin7)
                 {
@@ -205,9 +208,9 @@ namespace Utilities
                     regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Authentication\\Credential Providers", true);
                     if (regKey != null)
                     {
-                        // DeleteSubKey throws when the subkey is absent, so a provider that was
-                        // never registered makes the whole call return false.
-                        regKey.DeleteSubKey("{A3EBFEC2-E1E1-4af6-A7B1-0A319E12A03C}");
+                        // A provider key that an earlier partial install or uninstall left absent
+                        // is skipped, so the rest of the uninstall still runs.
+                        regKey.DeleteSubKey("{A3EBFEC2-E1E1-4af6-A7B1-0A319E12A03C}", false);
                         regKey.Close();
                     }
                     regKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("CLSID\\{A3EBFEC2-E1E1-4af6-A7B1-0A319E12A03C}", true);
@@ -215,13 +218,13 @@ namespace Utilities
                     {
                         // InprocServer32 goes first because DeleteSubKey refuses a key that still
                         // has subkeys.
-                        regKey.DeleteSubKey("InprocServer32");
+                        regKey.DeleteSubKey("InprocServer32", false);
                         regKey.Close();
                     }
                     regKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey("CLSID", true);
                     if (regKey != null)
                     {
-                        regKey.DeleteSubKey("{A3EBFEC2-E1E1-4af6-A7B1-0A319E12A03C}");
+                        regKey.DeleteSubKey("{A3EBFEC2-E1E1-4af6-A7B1-0A319E12A03C}", false);
                         regKey.Close();
                         regKey = null;
                     }
@@ -245,8 +248,8 @@ namespace Utilities
                 regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true);
                 if (regKey == null)
                     throw new Exception();
-                // This throws when the entry is missing, which also gives false.
-                regKey.DeleteSubKey("EZGina Logon");
+                // A missing entry is skipped, like the provider key above.
+                regKey.DeleteSubKey("EZGina Logon", false);
                 regKey.Close();
                 regKey = null;
             }

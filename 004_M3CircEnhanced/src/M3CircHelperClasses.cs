@@ -25,8 +25,8 @@ namespace M3CircEnhanced
         public const string TRANSACTION_BIBLIOGRAPHIC_ISN = "010#n";
 
         /// <summary>
-        /// Initialize sets this to true as soon as a non-empty stream arrives, even if parsing then
-        /// fails, so it means "loaded", not "parsed".
+        /// Initialize sets this to true when a non-empty stream arrives, and back to false when
+        /// parsing it then fails.
         /// </summary>
         public bool IsCurrent = false;
         public USMarcRecord PatronOrItem = new USMarcRecord();
@@ -98,12 +98,13 @@ namespace M3CircEnhanced
             {
                 this.IsCurrent = true;
                 ArrayList records = this.GetRecords(streamdata);
-                if (records.Count >= 4)
+                if (records.Count >= 3)
                 {
                     this.PatronOrItem = new USMarcRecord((byte[])records[0]);
                     this.BarcodeRecord = new USMarcRecord((byte[])records[1]);
                     this.GroupRecord = new USMarcRecord((byte[])records[2]);
-                    this.BibliographicRecord = new USMarcRecord((byte[])records[3]);
+                    // A stream without its bibliographic record leaves no earlier one in place.
+                    this.BibliographicRecord = (records.Count > 3) ? new USMarcRecord((byte[])records[3]) : new USMarcRecord();
                 }
                 String key = "";
                 USMarcRecord transactionRecord = null;
@@ -120,7 +121,7 @@ namespace M3CircEnhanced
                     M3Recordset.TransactionRecords[key] = transactionRecord;
                 }
             }
-            catch (Exception e) { }
+            catch (Exception e) { this.IsCurrent = false; }
         }
 
         /// <summary>
@@ -189,7 +190,7 @@ namespace M3CircEnhanced
                     M3Recordset.TransactionRecords[key] = transactionRecord;
                 }
             }
-            catch (Exception e) { }
+            catch (Exception e) { this.IsCurrent = false; }
         }
 
         /// <summary>

@@ -64,6 +64,11 @@ namespace Security.Tests
             Assert.True(EZCryptoAPI.GZipDecompressFile(Path.Combine(folder, "b.bin.zip"), Path.Combine(folder, "b.out")));
             Assert.Equal(new byte[] { 0, 1, 2, 255 }, File.ReadAllBytes(Path.Combine(folder, "b.out")));
 
+            // The same format in memory: each result reads from its start, and the source stays open.
+            MemoryStream compressed = EZCryptoAPI.GZipCompressFileToMemory(Path.Combine(folder, "a.txt"));
+            Assert.Equal("first file", new StreamReader(EZCryptoAPI.GZipDecompressMemoryToMemory(compressed)).ReadToEnd());
+            Assert.Equal(0, compressed.Seek(0, SeekOrigin.Begin));
+
             // An argument that is no folder just ends it.
             Start("\"" + Path.Combine(folder, "missing") + "\"");
             Assert.Equal(5, Directory.GetFiles(folder).Length);

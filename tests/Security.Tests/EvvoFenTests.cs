@@ -311,6 +311,8 @@ namespace Security.Tests
                     Dialogs.Click(settings, "ApplyButton");
                 })
                 .Answer(DialogResult.No)
+                .Then<EZGinaSettings>(settings => Dialogs.Click(settings, "ApplyButton"))
+                .Then<EZMessageBox>(box => box.Close())
                 .Then<EZGinaSettings>(settings =>
                 {
                     Assert.NotNull(Registry.LocalMachine.OpenSubKey(UninstallEntry));
@@ -332,6 +334,47 @@ namespace Security.Tests
             Assert.False(Directory.Exists(InstallFolder));
             Assert.False(File.Exists("/EZGina7.dll"));
             Assert.True(File.Exists(TrialMarker));
+
+            // After a partial uninstall that left the provider key absent, the rest still goes.
+            Registry.ClassesRoot.CreateSubKey("CLSID\\{A3EBFEC2-E1E1-4af6-A7B1-0A319E12A03C}\\InprocServer32").Close();
+            Registry.LocalMachine.CreateSubKey(UninstallEntry).Close();
+            Assert.True(EZGinaRegistryHelper.UnInstallEZGina(true));
+            Assert.Null(Registry.ClassesRoot.OpenSubKey("CLSID\\{A3EBFEC2-E1E1-4af6-A7B1-0A319E12A03C}"));
+            Assert.Null(Registry.LocalMachine.OpenSubKey(UninstallEntry));
+        }
+
+        [Fact]
+        public void WorkerThatCannotCopyTheLogonModuleTellsSoOnTheFormThreadAndEndsSetup()
+        {
+            int formThread = 0, messageThread = 0;
+            Dialogs dialogs = new Dialogs();
+            dialogs.Then<EZMessageBox>(box =>
+            {
+                messageThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
+                dialogs.Messages.Add(box.Message);
+                Dialogs.Click(box, "OKButton");
+            });
+            dialogs.Run(() =>
+            {
+                // Setup from a program folder without the logon module.
+                EvvoFen.EvvoFen setup = new EvvoFen.EvvoFen();
+                typeof(EvvoFen.EvvoFen).GetField("ezApplicationPath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(setup, TestPlatform.NewFolder("empty"));
+                setup.CurrentOSVersion = OSVersion.Win7;
+                IntPtr handle = setup.Handle;
+                formThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
+                // DoWork on a pool thread, then the completed handler on the form's, as the worker runs them.
+                System.Threading.Tasks.Task work = System.Threading.Tasks.Task.Run(() => Private.Call(setup, "backgroundWorker1_DoWork", null, null));
+                while (!work.IsCompleted)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(10);
+                }
+                Private.Call(setup, "backgroundWorker1_RunWorkerCompleted", null, null);
+            });
+
+            Assert.Equal(new[] { "Failed to copy the EZGina.dll to the system foler." }, dialogs.Messages);
+            Assert.Equal(formThread, messageThread);
+            Assert.Null(Registry.LocalMachine.OpenSubKey(EZCryptoAPI.EZGinaRegistrySubkey));
         }
 
         [Fact]

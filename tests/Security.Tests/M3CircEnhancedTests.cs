@@ -53,6 +53,8 @@ namespace Security.Tests
                 Record("group", "100   \u001Fa"), Record("bib", "245 10\u001Fa"), Record("t9", "010   \u001Fm")));
             item.Initialize(MarcRecords.Stream(Record("item2", "852   \u001Fp2"), Record("barcode2", "852   \u001Fp2"), Record("group2", "100   \u001Fa")));
             Assert.Empty(item.RecordsetTransactions);
+            Assert.Equal("item2", item.PatronOrItem.GetField("001"));
+            Assert.Equal("", item.BibliographicRecord.GetField("001"));
         }
 
         [Fact]

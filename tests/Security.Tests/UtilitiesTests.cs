@@ -52,6 +52,9 @@ namespace Security.Tests
 
             opened.LoadCurrentDataSet(file, PasswordFor(hints) + "x");
             Assert.Null(opened.CurrentDataSet);
+
+            // A safe that cannot be written says so.
+            Assert.ThrowsAny<Exception>(() => safe.SaveDataSet(Path.Combine(file, "missing", "safe.dat")));
         }
 
         [Fact]
@@ -120,7 +123,15 @@ namespace Security.Tests
 
             // Another safe has another folder key.
             Assert.Null(NewSafe().DecryptFromDisk(stored));
+            Assert.ThrowsAny<Exception>(() => NewSafe().DecryptFileToTempFolder(stored, Path.Combine(folder, "other.bin")));
 
+            // A file that cannot be stored is not marked as stored.
+            safe.CryptoStorageDataSetChanged = false;
+            Assert.ThrowsAny<Exception>(() => safe.AddFileToCryptoStorage(Path.Combine(folder, "missing.bin"), Path.Combine(folder, "missing.enc")));
+            Assert.False(safe.CryptoStorageDataSetChanged);
+
+            // A shorter icon written over a longer one leaves none of it behind.
+            safe.EncryptExecIconToDisk(new MemoryStream(bytes), Path.Combine(folder, "icon"));
             MemoryStream icon = new MemoryStream();
             icon.Write(bytes, 0, 100);
             safe.EncryptExecIconToDisk(icon, Path.Combine(folder, "icon"));
@@ -155,10 +166,16 @@ namespace Security.Tests
             Assert.Equal("", safe.GetCryptoStorageFileName("h1"));
             Assert.Equal("", safe.GetCryptoFileProperty("h1").FileName);
 
-            // Another safe's key opens no directory: it starts empty.
+            // Another safe's key opens no directory, and says so; a missing directory starts empty.
             CryptoSafeData other = NewSafe();
-            other.LoadCryptoStorageDataSet(file);
+            Assert.ThrowsAny<Exception>(() => other.LoadCryptoStorageDataSet(file));
+            other.LoadCryptoStorageDataSet(file + ".missing");
             Assert.Equal("", other.GetCryptoStorageFileName("h1"));
+
+            // A directory that cannot be written says so, and keeps its changes marked.
+            safe.RemoveCryptoStorageFileName("h1");
+            Assert.ThrowsAny<Exception>(() => safe.SaveCryptoStorageDataSet(Path.Combine(file, "missing.xml")));
+            Assert.True(safe.CryptoStorageDataSetChanged);
         }
 
         [Fact]
