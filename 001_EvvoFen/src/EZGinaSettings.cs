@@ -505,7 +505,8 @@ namespace EvvoFen
                 this.SettingsGroupBox.Text = strLanguageString;
                 this.Text = "EZGena " + strLanguageString + " - " + ezGenaDomainName + "\\" + ezGenaUserName;
             }
-            else
+            // The account is added to the title once, not again on each later call.
+            else if (!this.Text.EndsWith(" - " + ezGenaDomainName + "\\" + ezGenaUserName))
             {
                 this.Text = this.Text + " - " + ezGenaDomainName + "\\" + ezGenaUserName;
             }

@@ -261,6 +261,7 @@ namespace EvvoFen
             sampleProcess.StartInfo.Arguments = "\"" + host + "\"";
             sampleProcess.EnableRaisingEvents = false;
             sampleProcess.Start();
+            sampleProcess.Dispose();
         }
     }
 }

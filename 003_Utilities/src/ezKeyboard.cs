@@ -462,6 +462,9 @@ namespace Utilities
 							{
 								// The stream is never closed here. A Bitmap built from a stream
 								// needs that stream for its whole lifetime.
+								// The image it replaces is disposed, so refreshes do not pile up bitmaps.
+								if (button.BackgroundImage != null)
+									button.BackgroundImage.Dispose();
 								button.BackgroundImage = new Bitmap(default_stream);
 								button.BackgroundImageLayout = ImageLayout.None;
 							}
@@ -495,6 +498,8 @@ namespace Utilities
 							Stream default_stream = GetResourceStream("minus.bmp");
 							if (default_stream != null)
 							{
+								if (button.BackgroundImage != null)
+									button.BackgroundImage.Dispose();
 								button.BackgroundImage = new Bitmap(default_stream);
 								button.BackgroundImageLayout = ImageLayout.None;
 							}
@@ -525,6 +530,8 @@ namespace Utilities
 						Stream default_stream = GetResourceStream("underscore.bmp");
 						if (default_stream != null)
 						{
+							if (button.BackgroundImage != null)
+								button.BackgroundImage.Dispose();
 							button.BackgroundImage = new Bitmap(default_stream);
 							button.BackgroundImageLayout = ImageLayout.None;
 						}
@@ -550,6 +557,8 @@ namespace Utilities
 					Stream default_stream = GetResourceStream("minus.bmp");
 					if (default_stream != null)
 					{
+						if (button.BackgroundImage != null)
+							button.BackgroundImage.Dispose();
 						button.BackgroundImage = new Bitmap(default_stream);
 						button.BackgroundImageLayout = ImageLayout.None;
 					}
