@@ -169,7 +169,9 @@ namespace EZSetup {
                     if (LastPos >= 0) {
                         OutFileName = sourceFile.Substring(0, LastPos);
                     }
-                    ManagedCryptoAPI.GZipDecompressFile(sourceFile, OutFileName);
+                    // A file that cannot be unpacked stops the worker, so nothing half-unpacked is started.
+                    if (!ManagedCryptoAPI.GZipDecompressFile(sourceFile, OutFileName))
+                        throw new IOException("Could not unpack " + sourceFile);
                     File.Delete(sourceFile);
                 }
             }
