@@ -9,7 +9,7 @@ namespace Security.Tests
 {
     public class EZSetupTests
     {
-        private static readonly string Installer = Path.Combine(TestPlatform.BuildFolder("002_EZSetup"), "EZSetup.exe");
+        private static readonly string Installer = Path.Combine(TestPlatform.BuildFolder("EZSetup"), "EZSetup.exe");
         private const string InstallFolder = "/ZenroLia.NET/EZGina";
 
         // Starts the installer as a user does, from the root folder, and waits for its end.
@@ -25,7 +25,7 @@ namespace Security.Tests
                 Directory.Delete(InstallFolder, true);
             Start("");
 
-            string built = TestPlatform.BuildFolder("001_EvvoFen");
+            string built = TestPlatform.BuildFolder("EvvoFen");
             foreach (string file in new[] { "EvvoFen.exe", "Utilities.dll", "EZGina.dll", "System.Resources.Extensions.dll" })
                 Assert.Equal(File.ReadAllBytes(Path.Combine(built, file)), File.ReadAllBytes(Path.Combine(InstallFolder, file)));
             Assert.True(File.Exists(Path.Combine(InstallFolder, "EZGina7.dll")));

@@ -26,7 +26,7 @@ namespace Security.Tests
         // The folder the installer unpacks the setup program into.
         private const string InstallFolder = "/ZenroLia.NET/EZGina";
         // The setup program's own folder, where the logon-module stand-ins lie beside it.
-        private static readonly string ProgramFolder = TestPlatform.BuildFolder("001_EvvoFen");
+        private static readonly string ProgramFolder = TestPlatform.BuildFolder("EvvoFen");
 
         public EvvoFenTests()
         {
