@@ -70,7 +70,7 @@ namespace EZSetup {
             this.MinimizeBox = false;
             this.Name = "EZSetup";
             this.Text = "Form1";
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.EZSetup_Load);
             this.ResumeLayout(false);
 
         }

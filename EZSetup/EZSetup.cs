@@ -14,7 +14,7 @@ namespace EZSetup {
             InitializeComponent();
         }
 
-        private void Form1_Load(object sender, EventArgs e) {
+        private void EZSetup_Load(object sender, EventArgs e) {
             OperatingSystem osInfo = System.Environment.OSVersion;
             // Only major version 6 gets the administrator check and sets IsWin7; any other version
             // skips straight to the install or pack step.
