@@ -156,8 +156,8 @@ namespace EZSetup
         }
 
         /// <summary>
-        /// The variable names are swapped, but key is still used as the HMAC key and challange as
-        /// the message.
+        /// Key and message are UTF-8 encoded: key is the HMAC key and challange the hashed data.
+        /// Returns null if either is null.
         /// </summary>
         public static byte[] SHA512HMAC(string challange, string key)
         {
@@ -165,11 +165,11 @@ namespace EZSetup
 
             try
             {
-                byte[] ascii_key = StringToByte(challange);
-                byte[] ascii_challange = StringToByte(key);
+                byte[] ascii_key = StringToByte(key);
+                byte[] ascii_challange = StringToByte(challange);
 
-                HMACSHA512 hmac_md5 = new HMACSHA512(ascii_challange);
-                hash = hmac_md5.ComputeHash(ascii_key);
+                HMACSHA512 hmac_sha512 = new HMACSHA512(ascii_key);
+                hash = hmac_sha512.ComputeHash(ascii_challange);
             }
             catch (Exception ex)
             {
@@ -188,11 +188,11 @@ namespace EZSetup
 
             try
             {
-                byte[] ascii_key = StringToByte(challange);
-                byte[] ascii_challange = StringToByte(key);
+                byte[] ascii_key = StringToByte(key);
+                byte[] ascii_challange = StringToByte(challange);
 
-                HMACSHA256 hmac_md5 = new HMACSHA256(ascii_challange);
-                hash = hmac_md5.ComputeHash(ascii_key);
+                HMACSHA256 hmac_sha256 = new HMACSHA256(ascii_key);
+                hash = hmac_sha256.ComputeHash(ascii_challange);
             }
             catch (Exception ex)
             {
@@ -210,11 +210,11 @@ namespace EZSetup
 
             try
             {
-                byte[] ascii_key = StringToByte(challange);
-                byte[] ascii_challange = StringToByte(key);
+                byte[] ascii_key = StringToByte(key);
+                byte[] ascii_challange = StringToByte(challange);
 
-                HMACSHA1 hmac_md5 = new HMACSHA1(ascii_challange);
-                hash = hmac_md5.ComputeHash(ascii_key);
+                HMACSHA1 hmac_sha1 = new HMACSHA1(ascii_key);
+                hash = hmac_sha1.ComputeHash(ascii_challange);
             }
             catch (Exception ex)
             {
@@ -482,7 +482,8 @@ namespace EZSetup
                 // compressed block is never written.
                 // The caller's stream stays open, and the result is read from its start.
                 using (GZipStream gz = new GZipStream(srcmemory, CompressionMode.Decompress, true))
-                {byte[] buffer = new byte[4096];
+                {
+                    byte[] buffer = new byte[4096];
                     int rlen;
                     while ((rlen = gz.Read(buffer, 0, buffer.Length)) != 0)
                     {
