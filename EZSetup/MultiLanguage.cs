@@ -70,7 +70,7 @@ namespace EZSetup
                 // Column names are written out here and must stay equal to Field_Text_Key and
                 // Field_Language_Code.
                 String selected_string = "Text_Key='" + EscapeFilterValue(key) + "'" + " AND Language_Code='" + EscapeFilterValue(language) + "'";
-                DataRow[] LanguageList = ((DataTable)LanguageDataSet.Tables[MultiLanguage_Table]).Select(selected_string);
+                DataRow[] LanguageList = LanguageDataSet.Tables[MultiLanguage_Table].Select(selected_string);
                 if (LanguageList == null || LanguageList.Length == 0)
                 {
                     return retval;
@@ -202,8 +202,8 @@ namespace EZSetup
             // loaded.
             languageTable = LanguageDataSet.Tables[MultiLanguage_Table];
 
-            String selectStirng = "Text_Key='" + EscapeFilterValue(key) + "'" + " AND Language_Code='" + EscapeFilterValue(lancode) + "'";
-            DataRow[] rows = languageTable.Select(selectStirng);
+            String selectString = "Text_Key='" + EscapeFilterValue(key) + "'" + " AND Language_Code='" + EscapeFilterValue(lancode) + "'";
+            DataRow[] rows = languageTable.Select(selectString);
 
             // No item exist in database, so create new row
             if (rows == null || rows.Length == 0)

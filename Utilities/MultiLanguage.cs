@@ -88,8 +88,8 @@ namespace Utilities
 
                 xml = EZCryptoAPI.ByteToString(ciphertextBytes);
 
-                TextReader outfile = new StringReader(xml);
-                LanguageDataSet.ReadXml(outfile);
+                TextReader reader = new StringReader(xml);
+                LanguageDataSet.ReadXml(reader);
             }
             catch (Exception)
             {

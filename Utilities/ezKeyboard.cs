@@ -574,7 +574,6 @@ namespace Utilities
 		private Stream GetResourceStream(string resource)
 		{
 			Assembly a = Assembly.GetExecutingAssembly();
-			Stream stream;
 
 			foreach (string name in a.GetManifestResourceNames())
 			{
@@ -583,8 +582,7 @@ namespace Utilities
 				// was.
 				if (name.EndsWith(resource))
 				{
-					stream = a.GetManifestResourceStream(name);
-					return stream;
+					return a.GetManifestResourceStream(name);
 				}
 			}
 
