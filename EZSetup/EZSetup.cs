@@ -55,19 +55,19 @@ namespace EZSetup {
                     return;
                 }
             }
-            string InstallActive = "";
+            string TargetPath = "";
             string[] args = Environment.GetCommandLineArgs();
             // args[0] is the program path, so exactly one extra argument selects pack mode instead
             // of install.
             if (args != null && args.Length == 2) {
-                InstallActive = args[1];
-                if (Directory.Exists(InstallActive)) {
-                    string[] TargetFiles = Directory.GetFiles(InstallActive);
+                TargetPath = args[1];
+                if (Directory.Exists(TargetPath)) {
+                    string[] TargetFiles = Directory.GetFiles(TargetPath);
                     foreach (string sourceFile in TargetFiles) {
                         // Each file is packed beside itself with ".zip" added, for example
                         // "app.exe" becomes "app.exe.zip", which DecompressFile later reverses.
-                        InstallActive = sourceFile + ".zip";
-                        ManagedCryptoAPI.GZipCompressFile(sourceFile, InstallActive);
+                        TargetPath = sourceFile + ".zip";
+                        ManagedCryptoAPI.GZipCompressFile(sourceFile, TargetPath);
                     }
                 }
                 // The form closes after packing, and also when the argument is not an existing
@@ -80,30 +80,30 @@ namespace EZSetup {
                 }
                 Text = this.MultiLanguage["Title"];
                 ExtractingFilesLabel.Text = this.MultiLanguage["ExtractingFilesLabel"];
-                InstallActive = this.MultiLanguage["ExtractingFolder"];
+                TargetPath = this.MultiLanguage["ExtractingFolder"];
                 // "0", "1" and "2" pick a known folder; any other value is used as the base path
                 // itself.
-                if (InstallActive == "0") {
-                    InstallActive = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+                if (TargetPath == "0") {
+                    TargetPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
                 } else {
-                    if (InstallActive == "1") {
-                        InstallActive = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                    if (TargetPath == "1") {
+                        TargetPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                     } else {
-                        if (InstallActive == "2") {
-                            InstallActive = Environment.GetEnvironmentVariable("TEMP");
+                        if (TargetPath == "2") {
+                            TargetPath = Environment.GetEnvironmentVariable("TEMP");
                         }
                     }
                 }
-                InstallActive += @"\ZenroLia.NET";
+                TargetPath += @"\ZenroLia.NET";
                 // The two folder levels are created one at a time, and an existing folder is kept
                 // as it is.
                 try {
-                    if (!Directory.Exists(InstallActive)) {
-                        Directory.CreateDirectory(InstallActive);
+                    if (!Directory.Exists(TargetPath)) {
+                        Directory.CreateDirectory(TargetPath);
                     }
-                    InstallActive = InstallActive + @"\" + this.MultiLanguage["ProductName"];
-                    if (!Directory.Exists(InstallActive)) {
-                        Directory.CreateDirectory(InstallActive);
+                    TargetPath = TargetPath + @"\" + this.MultiLanguage["ProductName"];
+                    if (!Directory.Exists(TargetPath)) {
+                        Directory.CreateDirectory(TargetPath);
                     }
                 } catch (Exception err) {
                     string ErrMsg = "ERROR creating application folder(s): " + err.Message;
@@ -117,7 +117,7 @@ namespace EZSetup {
                 }
                 // InstallPath must be set before the worker starts, because both worker steps read
                 // it.
-                InstallPath = InstallActive;
+                InstallPath = TargetPath;
                 backgroundWorker1.WorkerReportsProgress = true;
                 backgroundWorker1.WorkerSupportsCancellation = true;
                 backgroundWorker1.RunWorkerAsync();
@@ -212,7 +212,7 @@ namespace EZSetup {
                     Stream rStream = a.GetManifestResourceStream(resource);
                     byte[] buffer = new byte[4096];
                     int bytesRead;
-                    while ((bytesRead = rStream.Read(buffer, 0, 4096)) > 0)
+                    while ((bytesRead = rStream.Read(buffer, 0, buffer.Length)) > 0)
                         outStream.Write(buffer, 0, bytesRead);
                     outStream.Close();
                     rStream.Close();
