@@ -61,41 +61,41 @@ namespace EvvoFen
         {
             // A missing or empty translation keeps the designer text, so a partial language table
             // still leaves every control labelled.
-            string l = MultiLanguageData[this.Name];
-            if (l != null && l != String.Empty)
+            string text = MultiLanguageData[this.Name];
+            if (text != null && text != String.Empty)
             {
-                this.Text = l;
+                this.Text = text;
             }
 
-            l = MultiLanguageData[LanguageLabel.Name];
-            if (l != null && l != String.Empty)
+            text = MultiLanguageData[LanguageLabel.Name];
+            if (text != null && text != String.Empty)
             {
-                LanguageLabel.Text = l;
+                LanguageLabel.Text = text;
             }
 
-            l = MultiLanguageData[ActivationKeyGroupBox.Name];
-            if (l != null && l != String.Empty)
+            text = MultiLanguageData[ActivationKeyGroupBox.Name];
+            if (text != null && text != String.Empty)
             {
-                ActivationKeyGroupBox.Text = l;
+                ActivationKeyGroupBox.Text = text;
             }
 
-            l = MultiLanguageData[FreeTrailKeyButton.Name];
-            if (l != null && l != String.Empty)
+            text = MultiLanguageData[FreeTrailKeyButton.Name];
+            if (text != null && text != String.Empty)
             {
-                FreeTrailKeyButton.Text = l;
+                FreeTrailKeyButton.Text = text;
             }
 
 
-            l = MultiLanguageData[CancelButton.Name];
-            if (l != null && l != String.Empty)
+            text = MultiLanguageData[CancelButton.Name];
+            if (text != null && text != String.Empty)
             {
-                CancelButton.Text = l;
+                CancelButton.Text = text;
             }
 
-            l = MultiLanguageData[NextButton.Name];
-            if (l != null && l != String.Empty)
+            text = MultiLanguageData[NextButton.Name];
+            if (text != null && text != String.Empty)
             {
-                NextButton.Text = l;
+                NextButton.Text = text;
             }
           
         }
@@ -177,10 +177,10 @@ namespace EvvoFen
 
         private void HelpButton_Click(object sender, EventArgs e)
         {
-            string CommonAppDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles); ; 
+            string ProgramFilesPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
 
-            string encryptedarchive = CommonAppDataPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-EN.dat";
-            string decryptedarchive = CommonAppDataPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-EN.html";
+            string encryptedarchive = ProgramFilesPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-EN.dat";
+            string decryptedarchive = ProgramFilesPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-EN.html";
 
             // Decrypting and link rewriting run once per dialog instance. Later clicks only open
             // the browser on the files already written.
@@ -196,21 +196,21 @@ namespace EvvoFen
                 RijndaelCrypto rCrypt = new RijndaelCrypto();
                 rCrypt.DecryptFile(encryptedarchive, decryptedarchive, "HELP_ARCHIVE_KEY_PLACEHOLDER");
 
-                encryptedarchive = CommonAppDataPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-ES.dat";
-                decryptedarchive = CommonAppDataPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-ES.html";
+                encryptedarchive = ProgramFilesPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-ES.dat";
+                decryptedarchive = ProgramFilesPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-ES.html";
                 rCrypt.DecryptFile(encryptedarchive, decryptedarchive, "HELP_ARCHIVE_KEY_PLACEHOLDER");
 
 
 
                 string toReplace = "images/";
-                string newValue = "res://" + CommonAppDataPath + "\\ZenroLia.NET\\EZGina\\ezginahelp.dll/";
+                string newValue = "res://" + ProgramFilesPath + "\\ZenroLia.NET\\EZGina\\ezginahelp.dll/";
                 newValue += "JPGS/";
 
 
                 FileStream fs = null;
                 try
                 {
-                    decryptedarchive = CommonAppDataPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-EN.html";
+                    decryptedarchive = ProgramFilesPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-EN.html";
                     fs = new FileStream(decryptedarchive, FileMode.Open, FileAccess.ReadWrite);
                     Byte[] bContent = new Byte[fs.Length];
                     fs.Read(bContent, 0, bContent.Length);
@@ -224,7 +224,7 @@ namespace EvvoFen
                     fs.SetLength(bContent.Length);
                     fs.Close();
 
-                    decryptedarchive = CommonAppDataPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-ES.html";
+                    decryptedarchive = ProgramFilesPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-ES.html";
                     fs = new FileStream(decryptedarchive, FileMode.Open, FileAccess.ReadWrite);
                     bContent = new Byte[fs.Length];
                     fs.Read(bContent, 0, bContent.Length);
@@ -248,20 +248,20 @@ namespace EvvoFen
                 }
             }
 
-            string host = CommonAppDataPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-EN.html";
+            string page = ProgramFilesPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-EN.html";
             // Language code "1" opens the ES page. Every other code opens the EN page.
             if (MultiLanguageData.CurrentLanguage == "1")
             {
-                host = CommonAppDataPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-ES.html";
+                page = ProgramFilesPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-ES.html";
             }
 
-            Process sampleProcess = new Process();
-            sampleProcess.StartInfo.FileName = "iexplore.exe";
+            Process browserProcess = new Process();
+            browserProcess.StartInfo.FileName = "iexplore.exe";
             // The page is quoted, so a folder with spaces reaches the browser as one argument.
-            sampleProcess.StartInfo.Arguments = "\"" + host + "\"";
-            sampleProcess.EnableRaisingEvents = false;
-            sampleProcess.Start();
-            sampleProcess.Dispose();
+            browserProcess.StartInfo.Arguments = "\"" + page + "\"";
+            browserProcess.EnableRaisingEvents = false;
+            browserProcess.Start();
+            browserProcess.Dispose();
         }
     }
 }
