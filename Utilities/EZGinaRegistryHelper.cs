@@ -26,13 +26,13 @@ namespace Utilities
 
             try
             {
-                string x = Environment.GetFolderPath(Environment.SpecialFolder.System);
+                string path = Environment.GetFolderPath(Environment.SpecialFolder.System);
                 FileVersionInfo info = null;
 
                 if (isWin7)
                 {
-                    if(System.IO.File.Exists(x + "\\EZGina7.dll"))
-                        info = FileVersionInfo.GetVersionInfo(x + "\\EZGina7.dll");
+                    if(System.IO.File.Exists(path + "\\EZGina7.dll"))
+                        info = FileVersionInfo.GetVersionInfo(path + "\\EZGina7.dll");
 
                     // The DLL must exist in the system folder, and its company name must contain
                     // the expected vendor text. Otherwise nothing is written and false is
@@ -76,8 +76,8 @@ namespace Utilities
                 }
                 else // WinXP
                 {
-                    if (System.IO.File.Exists(x + "\\EZGina.dll"))
-                        info = FileVersionInfo.GetVersionInfo(x + "\\EZGina.dll");
+                    if (System.IO.File.Exists(path + "\\EZGina.dll"))
+                        info = FileVersionInfo.GetVersionInfo(path + "\\EZGina.dll");
 
                     if (info == null || (info.CompanyName.IndexOf("Pelvalio Software Solutions") < 0))
                         return false;
@@ -90,11 +90,11 @@ namespace Utilities
                     regKey1 = null;
                 }
        
-                x = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-                x += "\\ZenroLia.NET\\EZGina\\EvvoFen.exe";
+                path = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+                path += "\\ZenroLia.NET\\EZGina\\EvvoFen.exe";
                 // The path is quoted because Program Files contains spaces, so the whole path is
                 // read as one program.
-                x = '"' + x + '"';
+                path = '"' + path + '"';
 
                 // The uninstall entry is written on both paths, and UnInstallEZGina deletes it by
                 // the same "EZGina Logon" name.
@@ -105,7 +105,7 @@ namespace Utilities
                 if (regKey2 == null)
                     throw new Exception();
                 regKey2.SetValue("DisplayName", "EZGina Logon -- Pelvalio Software Solutions");
-                regKey2.SetValue("UninstallString", x);
+                regKey2.SetValue("UninstallString", path);
                 regKey2.SetValue("HelpLink", "http://support.example/default.aspx?PRODUCT=EZGINA&PAGE=3&LAN=0");
                 regKey2.Close();
                 regKey2 = null;
@@ -147,8 +147,8 @@ namespace Utilities
             {
                 if (isWin7)
                 {
-                    string keyx = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Authentication\\Credential Providers\\{A3EBFEC2-E1E1-4af6-A7B1-0A319E12A03C}";
-                    regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyx);
+                    string providerKey = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Authentication\\Credential Providers\\{A3EBFEC2-E1E1-4af6-A7B1-0A319E12A03C}";
+                    regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(providerKey);
 
                     if (regKey != null)
                     {
@@ -179,20 +179,20 @@ namespace Utilities
         {
             bool success = true;
             string value;
-            Microsoft.Win32.RegistryKey regKey = null, regKey0 = null;
+            Microsoft.Win32.RegistryKey regKey = null, settingsKey = null;
 
             try
             {
                 // Remove settings from HKEY_LOCAL_MACHINE\Software\ZenroLiaLogon
                 regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software", true);
-                regKey0 = regKey.OpenSubKey("ZenroLiaLogon", true);
+                settingsKey = regKey.OpenSubKey("ZenroLiaLogon", true);
                 // The settings key is deleted only when it holds at least one value. An empty key
                 // is left in place.
-                if (regKey0 != null && regKey0.ValueCount > 0)
+                if (settingsKey != null && settingsKey.ValueCount > 0)
                 {
-                    string[] settings = regKey0.GetValueNames();
+                    string[] settings = settingsKey.GetValueNames();
                     for (int i = 0; i < settings.Length; i++)
-                        regKey0.DeleteValue(settings[i]);
+                        settingsKey.DeleteValue(settings[i]);
     
                     regKey.DeleteSubKey("ZenroLiaLogon");
                     regKey.Close();
@@ -258,8 +258,8 @@ namespace Utilities
                 // Steps done before the failure are not restored.
                 success = false;
             }
-            if (regKey0 != null)
-                regKey0.Close();
+            if (settingsKey != null)
+                settingsKey.Close();
             if (regKey != null)
                 regKey.Close();
 
