@@ -79,25 +79,23 @@ namespace Utilities
 
         private DataSet GetCryptoStorageDataset()
         {
-            DataSet mCryptoStorageDataSet;		
+            DataSet dataSet;		
     
-			mCryptoStorageDataSet = new DataSet("CryptoStorageDataset");
+			dataSet = new DataSet("CryptoStorageDataset");
 
-			DataTable aDirectoryTable = mCryptoStorageDataSet.Tables.Add(Directory_Table);
+			DataTable aDirectoryTable = dataSet.Tables.Add(Directory_Table);
 			aDirectoryTable.Columns.Add(Field_UniqueHash,typeof(string));
 			aDirectoryTable.Columns.Add(Field_FileName,typeof(string));
 			aDirectoryTable.Columns.Add(Field_FileSize, typeof(string));
 			aDirectoryTable.Columns.Add(Field_WriteTime, typeof(string));
 
-            return mCryptoStorageDataSet;
+            return dataSet;
 		}
 
 		public static String FromBase64(String data)
 		{
-			String toReturn = "";
 			byte[] b = EZCryptoAPI.Base64Decode(data);
-			toReturn = EZCryptoAPI.ByteToString(b);
-			return toReturn;
+			return EZCryptoAPI.ByteToString(b);
 		}
 
 		private static String EscapeFilterValue(String value)
@@ -114,8 +112,8 @@ namespace Utilities
                 mCryptoStorageDataSet = GetCryptoStorageDataset();
             }
 
-            string uniquehash = "UniqueName= '" + EscapeFilterValue(filehash) + "'";
-            DataRow[] dr = mCryptoStorageDataSet.Tables[Directory_Table].Select(uniquehash);
+            string filter = "UniqueName= '" + EscapeFilterValue(filehash) + "'";
+            DataRow[] dr = mCryptoStorageDataSet.Tables[Directory_Table].Select(filter);
    
             if (dr == null || dr.Length == 0)
                 return idtag;
@@ -149,8 +147,8 @@ namespace Utilities
                 mCryptoStorageDataSet = GetCryptoStorageDataset();
             }
 
-            string uniquehash = "UniqueName= '" + EscapeFilterValue(oldhash) + "'";
-            DataRow[] dr = mCryptoStorageDataSet.Tables[Directory_Table].Select(uniquehash);
+            string filter = "UniqueName= '" + EscapeFilterValue(oldhash) + "'";
+            DataRow[] dr = mCryptoStorageDataSet.Tables[Directory_Table].Select(filter);
 
             if (dr == null || dr.Length == 0)
                 return "";
@@ -171,8 +169,8 @@ namespace Utilities
                 mCryptoStorageDataSet = GetCryptoStorageDataset();
             }
 
-            string uniquehash = "UniqueName= '" + EscapeFilterValue(hash) + "'";
-            DataRow[] dr = mCryptoStorageDataSet.Tables[Directory_Table].Select(uniquehash);
+            string filter = "UniqueName= '" + EscapeFilterValue(hash) + "'";
+            DataRow[] dr = mCryptoStorageDataSet.Tables[Directory_Table].Select(filter);
 
             if (dr == null || dr.Length == 0)
                 return filename;
@@ -188,8 +186,8 @@ namespace Utilities
                 mCryptoStorageDataSet = GetCryptoStorageDataset();
             }
 
-            string uniquehash = "UniqueName= '" + EscapeFilterValue(hash) + "'";
-            DataRow[] dr = mCryptoStorageDataSet.Tables[Directory_Table].Select(uniquehash);
+            string filter = "UniqueName= '" + EscapeFilterValue(hash) + "'";
+            DataRow[] dr = mCryptoStorageDataSet.Tables[Directory_Table].Select(filter);
 
             if (dr == null || dr.Length == 0)
                 return;
@@ -223,7 +221,7 @@ namespace Utilities
         {
             byte[] inputByteArray = null;
 
-            String btoformat = GetVirtualFolderKey();
+            String folderKey = GetVirtualFolderKey();
 
             FileStream fs = null;
             try
@@ -233,7 +231,7 @@ namespace Utilities
                 fs.Read(inputByteArray, 0, inputByteArray.Length);
 
                 RijndaelCrypto rc = new RijndaelCrypto();
-                inputByteArray = rc.Decrypt(inputByteArray, EZCryptoAPI.StringToByte(btoformat));
+                inputByteArray = rc.Decrypt(inputByteArray, EZCryptoAPI.StringToByte(folderKey));
             }
             catch (Exception ex)
             {
@@ -250,7 +248,7 @@ namespace Utilities
 
         public void EncryptExecIconToDisk(MemoryStream ms, String dstPath)
         {
-            String btoformat = GetVirtualFolderKey();
+            String folderKey = GetVirtualFolderKey();
 
             FileStream fs = null;
             try
@@ -258,7 +256,7 @@ namespace Utilities
                 byte[] ba = ms.ToArray();
 
                 RijndaelCrypto rc = new RijndaelCrypto();
-                ba = rc.Encrypt(ba, EZCryptoAPI.StringToByte(btoformat));
+                ba = rc.Encrypt(ba, EZCryptoAPI.StringToByte(folderKey));
 
                 // Create truncates an existing file, so no tail of a longer one is left.
                 fs = new FileStream(dstPath, FileMode.Create, FileAccess.Write);
@@ -276,12 +274,12 @@ namespace Utilities
 
         public MemoryStream DecryptFromDisk(String srcPath)
         {
-            String btoformat = GetVirtualFolderKey();
+            String folderKey = GetVirtualFolderKey();
 
             MemoryStream plainTextMS = null;
             try
             {
-                plainTextMS = RijndaelCrypto.DecryptFileToMemoryStream(srcPath, btoformat);
+                plainTextMS = RijndaelCrypto.DecryptFileToMemoryStream(srcPath, folderKey);
                 plainTextMS = EZCryptoAPI.GZipDecompressMemoryToMemory(plainTextMS);
                 plainTextMS.Seek(0, SeekOrigin.Begin);
             }
@@ -294,10 +292,10 @@ namespace Utilities
 
         public void DecryptFileToTempFolder(String srcPath, String dstPath)
         {
-            String btoformat = GetVirtualFolderKey();
+            String folderKey = GetVirtualFolderKey();
             try
             {
-                MemoryStream plainTextMS = RijndaelCrypto.DecryptFileToMemoryStream(srcPath, btoformat);
+                MemoryStream plainTextMS = RijndaelCrypto.DecryptFileToMemoryStream(srcPath, folderKey);
                 if (!EZCryptoAPI.GZipDecompressMemoryToFile(plainTextMS, dstPath))
                     throw new Exception("The file could not be decrypted to " + dstPath);
             }
@@ -310,12 +308,12 @@ namespace Utilities
 
         public void AddFileToCryptoStorage(String srcPath, String dstPath)
         {
-            String btoformat = GetVirtualFolderKey();
+            String folderKey = GetVirtualFolderKey();
             try
             {
                 MemoryStream compressedMs = EZCryptoAPI.GZipCompressFileToMemory(srcPath);
                 RijndaelCrypto rc = new RijndaelCrypto();
-                if (!rc.EncryptMemoryStreamToFile(compressedMs, dstPath, btoformat))
+                if (!rc.EncryptMemoryStreamToFile(compressedMs, dstPath, folderKey))
                     throw new Exception("The file could not be stored as " + dstPath);
             }
             catch (Exception ex)
@@ -336,9 +334,9 @@ namespace Utilities
                 tempDataSetLoad.ReadXml(filenamepath);
 
                 byte[] ba = EZCryptoAPI.Base64Decode((String)tempDataSetLoad.Tables[Directory_Table].Rows[0]["Directory"]);
-                String btoformat = GetVirtualFolderKey();
+                String folderKey = GetVirtualFolderKey();
                 RijndaelCrypto rc = new RijndaelCrypto();
-                ba = rc.Decrypt(ba, EZCryptoAPI.StringToByte(btoformat));
+                ba = rc.Decrypt(ba, EZCryptoAPI.StringToByte(folderKey));
                 directoryXML = EZCryptoAPI.ByteToString(ba);
 
                 TextReader tr = new StringReader(directoryXML);
@@ -366,7 +364,7 @@ namespace Utilities
 
             try
             {
-                String btoformat = GetVirtualFolderKey();
+                String folderKey = GetVirtualFolderKey();
                 DataSet tempDataSetSave = new DataSet("CryptoStorageDirectoryDataset");
 
                 DataTable tmpTable = tempDataSetSave.Tables.Add(Directory_Table);
@@ -378,7 +376,7 @@ namespace Utilities
                 String directoryXML = mCryptoStorageDataSet.GetXml();
                 byte[] ba = EZCryptoAPI.StringToByte(directoryXML);
                 RijndaelCrypto rc = new RijndaelCrypto();
-                ba = rc.Encrypt(ba, EZCryptoAPI.StringToByte(btoformat));
+                ba = rc.Encrypt(ba, EZCryptoAPI.StringToByte(folderKey));
 
                 tmpRow["Directory"] = EZCryptoAPI.Base64Encode(ba);
 
