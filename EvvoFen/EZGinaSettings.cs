@@ -406,8 +406,7 @@ namespace EvvoFen
             // A name with no domain part (as under Mono) is the user name itself.
             ezGenaUserName = strUserName.Substring(nameIndex + 1);
           
-            strUserName = this.Text + "for: " + strUserName;
-            this.Text = strUserName;
+            this.Text = this.Text + "for: " + strUserName;
 
             if (InstallMode)
             {
@@ -571,7 +570,6 @@ namespace EvvoFen
 
         private void HelpPictureBox_MouseEnter(object sender, System.EventArgs e)
         {
-            PictureBox PictureBoxType = (PictureBox)sender;
         }
 
         private void HelpPictureBox_MouseLeave(object sender, System.EventArgs e)
@@ -620,16 +618,16 @@ namespace EvvoFen
                 try
                 {
                     // GetTempPath ends with a separator, so the file name is appended directly.
-                    DesktopFolderPath = System.IO.Path.GetTempPath();
+                    string TempFolderPath = System.IO.Path.GetTempPath();
                     string EZGinaFilePath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
                     EZGinaFilePath = EZGinaFilePath + "\\ZenroLia.NET\\EZGina\\UninstallEZGina.exe";
 
                     // File.Copy without overwrite throws if the target exists, so any earlier copy
                     // is deleted first.
-                    if (System.IO.File.Exists(DesktopFolderPath + "UninstallEZGina.exe"))
-                        System.IO.File.Delete(DesktopFolderPath + "UninstallEZGina.exe");
+                    if (System.IO.File.Exists(TempFolderPath + "UninstallEZGina.exe"))
+                        System.IO.File.Delete(TempFolderPath + "UninstallEZGina.exe");
 
-                    System.IO.File.Copy(EZGinaFilePath, DesktopFolderPath + "UninstallEZGina.exe");
+                    System.IO.File.Copy(EZGinaFilePath, TempFolderPath + "UninstallEZGina.exe");
 
                     if (CurrentOSVersion == OSVersion.WinXP)
                     {
@@ -637,7 +635,7 @@ namespace EvvoFen
                         RegistryKey RegKey = Registry.CurrentUser.OpenSubKey(RegRunPath, true);
                         // On XP the temp copy is registered under the current user's Run key, with
                         // the language code as its argument, so it runs at the next logon.
-                        RegKey.SetValue("UninstallEZGina.exe", "\"" + DesktopFolderPath + "\\UninstallEZGina.exe\" " + MultiLanguageData.CurrentLanguage);
+                        RegKey.SetValue("UninstallEZGina.exe", "\"" + TempFolderPath + "\\UninstallEZGina.exe\" " + MultiLanguageData.CurrentLanguage);
                         
                         strLabelMessage = MultiLanguageData["EZ_Message_18"];
                         if (strLabelMessage == null || strLabelMessage == string.Empty)
@@ -660,7 +658,7 @@ namespace EvvoFen
                         // On other systems the temp copy runs right away, with the language code
                         // as its argument and no console window.
                         System.Diagnostics.Process uninstallProcess = new System.Diagnostics.Process();
-                        uninstallProcess.StartInfo.FileName = DesktopFolderPath + "UninstallEZGina.exe";
+                        uninstallProcess.StartInfo.FileName = TempFolderPath + "UninstallEZGina.exe";
                         uninstallProcess.StartInfo.Arguments = MultiLanguageData.CurrentLanguage;
                         uninstallProcess.StartInfo.CreateNoWindow = true;
                         uninstallProcess.Start();
@@ -894,41 +892,41 @@ namespace EvvoFen
                 
                 string SourceFolderName = "images/";
                 string DestinationFolderName = "res://" + SpecialFolderPath + "\\ZenroLia.NET\\EZGina\\ezginahelp.dll/JPGS/";
-                FileStream Stream = null;
+                FileStream HtmlStream = null;
                 try
                 {
                     HtmlFilePath = SpecialFolderPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-EN.html";
-                    Stream = new FileStream(HtmlFilePath, FileMode.Open, FileAccess.ReadWrite);
-                    byte[] StreamBytes = new byte[Stream.Length];
-                    Stream.Read(StreamBytes, 0, StreamBytes.Length);
+                    HtmlStream = new FileStream(HtmlFilePath, FileMode.Open, FileAccess.ReadWrite);
+                    byte[] StreamBytes = new byte[HtmlStream.Length];
+                    HtmlStream.Read(StreamBytes, 0, StreamBytes.Length);
                     string HtmlString = EZCryptoAPI.ByteToString(StreamBytes);
                     HtmlString = HtmlString.Replace(SourceFolderName, DestinationFolderName);
                     // The file is rewritten in place: seek to the start, write the new bytes, then
                     // SetLength. SetLength cuts off any old bytes past the new end.
-                    Stream.Seek(0, SeekOrigin.Begin);
+                    HtmlStream.Seek(0, SeekOrigin.Begin);
                     StreamBytes = EZCryptoAPI.StringToByte(HtmlString);
-                    Stream.Write(StreamBytes, 0, StreamBytes.Length);
-                    Stream.SetLength(StreamBytes.Length);
-                    Stream.Close();
+                    HtmlStream.Write(StreamBytes, 0, StreamBytes.Length);
+                    HtmlStream.SetLength(StreamBytes.Length);
+                    HtmlStream.Close();
 
 
                     HtmlFilePath = SpecialFolderPath + "\\ZenroLia.NET\\EZGina\\EZGinaHelp-ES.html";
-                    Stream = new FileStream(HtmlFilePath, FileMode.Open, FileAccess.ReadWrite);
-                    StreamBytes = new byte[Stream.Length];
-                    Stream.Read(StreamBytes, 0, StreamBytes.Length);
+                    HtmlStream = new FileStream(HtmlFilePath, FileMode.Open, FileAccess.ReadWrite);
+                    StreamBytes = new byte[HtmlStream.Length];
+                    HtmlStream.Read(StreamBytes, 0, StreamBytes.Length);
                     HtmlString = EZCryptoAPI.ByteToString(StreamBytes);
                     HtmlString = HtmlString.Replace(SourceFolderName, DestinationFolderName);
-                    Stream.Seek(0, SeekOrigin.Begin);
+                    HtmlStream.Seek(0, SeekOrigin.Begin);
                     StreamBytes = EZCryptoAPI.StringToByte(HtmlString);
-                    Stream.Write(StreamBytes, 0, StreamBytes.Length);
-                    Stream.SetLength(StreamBytes.Length);
+                    HtmlStream.Write(StreamBytes, 0, StreamBytes.Length);
+                    HtmlStream.SetLength(StreamBytes.Length);
                 }
                 catch (Exception)
                 {
                 }
 
-                if (Stream != null)
-                    Stream.Close();
+                if (HtmlStream != null)
+                    HtmlStream.Close();
             }
             
 

@@ -371,7 +371,7 @@ namespace EvvoFen
 			//------------------------------------------------------------------------ 
 			bool bDoneInstalling = false;
 			string strWinSystemDir = "";
-			FileVersionInfo strFileVersionInfo = null;
+			FileVersionInfo fileVersionInfo = null;
 
 			// The fingerprint comes only from fixed inputs, so it is the same file name on every
 			// machine. A file with this name in the system folder marks the trial as already used.
@@ -395,27 +395,27 @@ namespace EvvoFen
 			if (CurrentOSVersion == OSVersion.Win7)
 			{
 				if (File.Exists(strWinSystemDir + @"\EZGina7.dll"))
-					strFileVersionInfo = FileVersionInfo.GetVersionInfo(strWinSystemDir + @"\EZGina7.dll");
+					fileVersionInfo = FileVersionInfo.GetVersionInfo(strWinSystemDir + @"\EZGina7.dll");
 				// Counts as installed only when the registry names this library (compared
 				// case-insensitively) and the file in the system folder carries the expected
 				// company name in its version info.
 				if (
 					strInstalledGina != null && 
 					strInstalledGina.ToUpper() == @"EZGina7.dll".ToUpper() &&
-					strFileVersionInfo != null &&
-					strFileVersionInfo.CompanyName.IndexOf(@"Pelvalio Software Solutions") >= 0
+					fileVersionInfo != null &&
+					fileVersionInfo.CompanyName.IndexOf(@"Pelvalio Software Solutions") >= 0
 					)
 					bDoneInstalling = true;
 			}
 			else
 			{
 				if (File.Exists(strWinSystemDir + @"\EZGina.dll"))
-					strFileVersionInfo = FileVersionInfo.GetVersionInfo(strWinSystemDir + @"\EZGina.dll");
+					fileVersionInfo = FileVersionInfo.GetVersionInfo(strWinSystemDir + @"\EZGina.dll");
 				if (
 					strInstalledGina != null && 
 					strInstalledGina.ToUpper() == @"EZGina.dll".ToUpper() &&
-					strFileVersionInfo != null &&
-					strFileVersionInfo.CompanyName.IndexOf(@"Pelvalio Software Solutions") >= 0
+					fileVersionInfo != null &&
+					fileVersionInfo.CompanyName.IndexOf(@"Pelvalio Software Solutions") >= 0
 					)
 					bDoneInstalling = true;
 			}
@@ -801,9 +801,9 @@ namespace EvvoFen
 				// The shortcut points back to this setup program. On the next run it detects the
 				// finished install and opens only the settings dialog.
 				string strFileName = ezApplicationPath + @"\EvvoFen.exe";
-				string strShorCutPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
+				string strShortCutPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
 				WshShellClass lnk = new WshShellClass();
-				IWshShortcut MyShortcut = (IWshShortcut)lnk.CreateShortcut(strShorCutPath + @"\EZGina.LNK");
+				IWshShortcut MyShortcut = (IWshShortcut)lnk.CreateShortcut(strShortCutPath + @"\EZGina.LNK");
 
 				MyShortcut.TargetPath = strFileName;
 				MyShortcut.Save();
@@ -917,12 +917,12 @@ namespace EvvoFen
 
 		private System.IO.Stream GetResourceStream(string resource)
 		{
-			Assembly ass = Assembly.GetExecutingAssembly();
+			Assembly assembly = Assembly.GetExecutingAssembly();
 			// Manifest resource names carry a namespace prefix, so names are matched by suffix.
 			// The first match wins, and null is returned when none match.
-			foreach(string strResource in ass.GetManifestResourceNames())
+			foreach(string strResource in assembly.GetManifestResourceNames())
 				if(strResource.EndsWith(resource))
-					return ass.GetManifestResourceStream(strResource);
+					return assembly.GetManifestResourceStream(strResource);
 			return null;
 		}
 
@@ -935,30 +935,28 @@ namespace EvvoFen
 		protected DialogResult ShowMessageDlg(string msg, string title, Utilities.MyMessageMode mode)
 		{
 			// Any caption whose language key is missing or empty keeps the control's own default.
-			EZMessageBox MessageBox = new EZMessageBox();
+			EZMessageBox messageBox = new EZMessageBox();
 			string strMessage = MultiLanguageData["EZ_Message_YesText"];
 			if (strMessage != null && strMessage != String.Empty)
-				MessageBox.YesText = strMessage;
+				messageBox.YesText = strMessage;
 			strMessage = MultiLanguageData["EZ_Message_NoText"];
 			if (strMessage != null && strMessage != String.Empty)
-				MessageBox.NoText = strMessage;
+				messageBox.NoText = strMessage;
 			strMessage = MultiLanguageData["EZ_Message_OkText"];
 			if (strMessage != null && strMessage != String.Empty)
-				MessageBox.OkText = strMessage;
+				messageBox.OkText = strMessage;
 			strMessage = MultiLanguageData["EZ_Message_CancelText"];
 			if (strMessage != null && strMessage != String.Empty)
-				MessageBox.CancelText = strMessage;
+				messageBox.CancelText = strMessage;
 			strMessage = MultiLanguageData["EZ_Message_YesToAllText"];
 			if (strMessage != null && strMessage != String.Empty)
-				MessageBox.YesToAllText = strMessage;
+				messageBox.YesToAllText = strMessage;
 
-			MessageBox.AppLabelText = title;
-			MessageBox.Message = msg;
-			MessageBox.MessageMode = mode;
+			messageBox.AppLabelText = title;
+			messageBox.Message = msg;
+			messageBox.MessageMode = mode;
 
-			DialogResult dlgResult = MessageBox.ShowDialog();
-
-			return dlgResult;
+			return messageBox.ShowDialog();
 		}
 
 		#endregion
