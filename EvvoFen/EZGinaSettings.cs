@@ -72,7 +72,7 @@ namespace EvvoFen
         public bool InstallMode = false;
         public bool bCtrlAltDelOptionChanged = false;
         public bool bLanguageOptionChanged = false;
-        public bool bEZGinaSettings_Load = false;
+        public bool bLoadingSettings = false;
 
         public bool bFirstHelpInvoke = true;
 
@@ -391,7 +391,7 @@ namespace EvvoFen
             // While this flag is set, the language and Ctrl-Alt-Del change handlers do not mark
             // changes or enable Apply. This lets Load set those controls from stored values
             // without the form counting them as user edits.
-            bEZGinaSettings_Load = true;
+            bLoadingSettings = true;
             LanguageListItem LanguageItem = null;
             LanguageListItem CurrentLanguageItem = null;
 
@@ -493,7 +493,7 @@ namespace EvvoFen
 
             SetControlsLanguage();
 
-            bEZGinaSettings_Load = false;
+            bLoadingSettings = false;
         }
 
         public void SetControlsLanguage()
@@ -560,7 +560,7 @@ namespace EvvoFen
             MultiLanguageData.CurrentLanguage = SelectedLanguage.Language_Code;
             // The language always changes at once for the labels, but it is only marked for saving
             // when the user picked it.
-            if (!bEZGinaSettings_Load)
+            if (!bLoadingSettings)
             {
                 bLanguageOptionChanged = true;
                 ApplyButton.Enabled = true;
@@ -967,7 +967,7 @@ namespace EvvoFen
         private void SASCtrlAltDelCheck_CheckedChanged(object sender, EventArgs e)
         {
             // Changes made by Load are ignored, so only user clicks mark the option as changed.
-            if (!bEZGinaSettings_Load)
+            if (!bLoadingSettings)
             {
                 ApplyButton.Enabled = true;
                 bCtrlAltDelOptionChanged = true;

@@ -46,7 +46,7 @@ namespace EvvoFen
                     CurrentLanguageItem = (LanguageListItem)Languages[i];
                 }
 
-                LanguageComboBox.Items.Add((LanguageListItem)Languages[i]);
+                LanguageComboBox.Items.Add(Languages[i]);
             }
 
             if (CurrentLanguageItem != null)

@@ -65,7 +65,7 @@ namespace Utilities
 
 		public MultiLanguage MultiLanguageData;
 
-		public string LoadedFileVirsion = "2.0";
+		public string LoadedFileVirsion = File_Version;
 		public string Registered_Email = "";
 		public string Registered_Date = "";
 		public string Registered_Signature="";
