@@ -312,7 +312,7 @@ namespace EZSetup
 				cryptoStream.Close();
 				retVal = wout.ToArray();
 			}
-			catch(Exception eDecryptRes) { string sEr = eDecryptRes.Message; }
+			catch(Exception) { }
 			
 			return retVal;	//	Failed, or otherwise null
 		}
